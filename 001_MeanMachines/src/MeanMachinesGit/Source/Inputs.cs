@@ -1,0 +1,31 @@
+namespace MeanMachines
+{
+	public enum Inputs
+	{
+		Left,
+		Right,
+		Thrust,
+		Connect,
+		Disconnect,
+		ToggleAutofire,
+		NextRobot,
+		Advance,
+		Back,
+		Pause,
+		Unpause,
+		MenuLeft,
+		MenuRight,
+		MenuUp,
+		MenuDown,
+		MenuClick,
+		FirePrimary,
+		FireSecondary,
+		PreviousSecondary,
+		NextSecondary,
+		SelfDestruct,
+		Eject,
+		Ready,
+		FinishCountScoreRow,
+		FinishCountAll
+	}
+}

@@ -1,0 +1,10 @@
+namespace MeanMachines.Objects
+{
+	public enum WeaponTypes
+	{
+		Normal,
+		MissileLauncher,
+		Mine,
+		ELEMENTS
+	}
+}

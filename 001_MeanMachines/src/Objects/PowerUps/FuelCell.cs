@@ -1,0 +1,20 @@
+using Microsoft.Xna.Framework;
+using TALBETRA;
+
+namespace MeanMachines.Objects.PowerUps
+{
+    public class FuelCell : PowerUp
+    {
+        public FuelCell(Scenes.Battle scene, Vector2 position)
+            : base(scene, position)
+        {
+            Sprite = SpriteLibrary.Get("PowerUps/FuelCell");
+        }
+
+        protected override void Affect(Player.Core taker)
+        {
+            AudioPlayer.PlaySound("Fuel", taker);
+            Battle.GetPlayerInformation(taker.PlayerIndex).Fuel = 2.5f;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum Directions
+    {
+        Left, Right, Up, Down
+    }
+}

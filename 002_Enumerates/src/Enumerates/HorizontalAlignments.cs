@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum HorizontalAlignments
+    {
+        Left, Middle, Right
+    }
+}

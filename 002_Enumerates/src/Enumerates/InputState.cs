@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum InputState
+    {
+        Pressed, Down, Released
+    }
+}

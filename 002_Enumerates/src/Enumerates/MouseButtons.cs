@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum MouseButtons
+    {
+        None, Left, Middle, MiddleScrollUp, MiddleScrollDown, Right
+    }
+}

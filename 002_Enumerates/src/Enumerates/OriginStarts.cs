@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum OriginStarts
+    {
+        Zero, Start, Middle, End
+    }
+}

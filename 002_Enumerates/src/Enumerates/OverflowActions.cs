@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum OverflowActions
+    {
+        Nothing, Clip, Scale
+    }
+}

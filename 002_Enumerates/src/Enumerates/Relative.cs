@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum Relative
+    {
+        BoundingWidth, BoundingHeight, TextureWidth, TextureHeight
+    }
+}

@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum RumbleType
+    {
+        LowFrequency, HighFrequency
+    }
+}

@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum VectorInputs
+    {
+        ThumbstickLeft, ThumbstickRight, Mouse
+    }
+}

@@ -1,0 +1,7 @@
+namespace TALBETRA
+{
+    public enum VerticalAlignments
+    {
+        Top, Middle, Bottom
+    }
+}
