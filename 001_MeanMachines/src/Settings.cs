@@ -1,18 +1,5 @@
 namespace MeanMachines
 {
-    public enum FuelLevels
-    {
-        A, B, C, D, E
-    }
-    public enum EndConditions
-    {
-        Time, NumberOfRounds
-    }
-    public enum Maps
-    {
-        RandomMap1x1, RandomMap2x2, RandomMap3x3,
-    }
-
     public struct Settings
     {
         int respawnTime;

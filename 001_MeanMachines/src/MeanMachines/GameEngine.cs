@@ -39,54 +39,54 @@ namespace MeanMachines
 			Input.Map(Inputs.Disconnect, GamePadInputs.Start);
 			Input.Map(Inputs.Disconnect, GamePadInputs.Back);
 			
-			Input.Map(Inputs.MenuLeft, GamePadInputs.LeftTrigger);
-			Input.Map(Inputs.MenuLeft, GamePadInputs.LeftShoulder);
+			Input.Map(Inputs.MenuLeft, GamePadInputs.TriggerLeft);
+			Input.Map(Inputs.MenuLeft, GamePadInputs.BumperLeft);
+			Input.Map(Inputs.MenuLeft, GamePadInputs.ThumbstickLeftLeft);
 			Input.Map(Inputs.MenuLeft, GamePadInputs.Left);
-			Input.Map(Inputs.MenuLeft, GamePadInputs.DPadLeft);
 			
-			Input.Map(Inputs.MenuRight, GamePadInputs.RightTrigger);
-			Input.Map(Inputs.MenuRight, GamePadInputs.RightShoulder);
+			Input.Map(Inputs.MenuRight, GamePadInputs.TriggerRight);
+			Input.Map(Inputs.MenuRight, GamePadInputs.BumperRight);
+			Input.Map(Inputs.MenuRight, GamePadInputs.ThumbstickLeftRight);
 			Input.Map(Inputs.MenuRight, GamePadInputs.Right);
-			Input.Map(Inputs.MenuRight, GamePadInputs.DPadRight);
 			
+			Input.Map(Inputs.MenuUp, GamePadInputs.ThumbstickLeftUp);
 			Input.Map(Inputs.MenuUp, GamePadInputs.Up);
-			Input.Map(Inputs.MenuUp, GamePadInputs.DPadUp);
 			
+			Input.Map(Inputs.MenuDown, GamePadInputs.ThumbstickLeftDown);
 			Input.Map(Inputs.MenuDown, GamePadInputs.Down);
-			Input.Map(Inputs.MenuDown, GamePadInputs.DPadDown);
 			
-			Input.Map(Inputs.MenuClick, GamePadInputs.ButtonA);
+			Input.Map(Inputs.MenuClick, GamePadInputs.A);
 			Input.Map(Inputs.Advance, GamePadInputs.Start);
-			Input.Map(Inputs.Advance, GamePadInputs.ButtonA);
-			Input.Map(Inputs.Advance, GamePadInputs.ButtonB);
+			Input.Map(Inputs.Advance, GamePadInputs.A);
+			Input.Map(Inputs.Advance, GamePadInputs.B);
 			Input.Map(Inputs.Back, GamePadInputs.Back);
 			
 			Input.Map(Inputs.Pause, GamePadInputs.Start);
 			Input.Map(Inputs.Pause, GamePadInputs.Back);
 			Input.Map(Inputs.Unpause, GamePadInputs.Start);
 			
-			Input.Map(Inputs.Left, GamePadInputs.Left);
-			Input.Map(Inputs.Right, GamePadInputs.Right);
-			Input.Map(Inputs.Thrust, GamePadInputs.Up);
-			Input.Map(Inputs.FirePrimary, GamePadInputs.RightTrigger);
-			Input.Map(Inputs.FireSecondary, GamePadInputs.LeftTrigger);
-			Input.Map(Inputs.PreviousSecondary, GamePadInputs.LeftShoulder);
-			Input.Map(Inputs.NextSecondary, GamePadInputs.RightShoulder);
+			Input.Map(Inputs.Left, GamePadInputs.ThumbstickLeftLeft);
+			Input.Map(Inputs.Right, GamePadInputs.ThumbstickLeftRight);
+			Input.Map(Inputs.Thrust, GamePadInputs.ThumbstickLeftUp);
+			Input.Map(Inputs.FirePrimary, GamePadInputs.TriggerRight);
+			Input.Map(Inputs.FireSecondary, GamePadInputs.TriggerLeft);
+			Input.Map(Inputs.PreviousSecondary, GamePadInputs.BumperLeft);
+			Input.Map(Inputs.NextSecondary, GamePadInputs.BumperRight);
 			
-			Input.Map(Inputs.Eject, GamePadInputs.ButtonA);
-			Input.Map(Inputs.Eject, GamePadInputs.LeftTrigger);
-			Input.Map(Inputs.Eject, GamePadInputs.RightTrigger);
+			Input.Map(Inputs.Eject, GamePadInputs.A);
+			Input.Map(Inputs.Eject, GamePadInputs.TriggerLeft);
+			Input.Map(Inputs.Eject, GamePadInputs.TriggerRight);
 			
-			Input.Map(Inputs.SelfDestruct, GamePadInputs.ButtonB);
-			Input.Map(Inputs.ToggleAutofire, GamePadInputs.ButtonX);
-			Input.Map(Inputs.NextRobot, GamePadInputs.ButtonY);
+			Input.Map(Inputs.SelfDestruct, GamePadInputs.B);
+			Input.Map(Inputs.ToggleAutofire, GamePadInputs.X);
+			Input.Map(Inputs.NextRobot, GamePadInputs.Y);
 			
 			Input.Map(Inputs.Ready, GamePadInputs.Start);
 			
-			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.ButtonA);
-			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.ButtonB);
-			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.ButtonX);
-			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.ButtonY);
+			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.A);
+			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.B);
+			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.X);
+			Input.Map(Inputs.FinishCountScoreRow, GamePadInputs.Y);
 			Input.Map(Inputs.FinishCountAll, GamePadInputs.Start);
 		}
 		
@@ -400,58 +400,58 @@ namespace MeanMachines
 		
 		private void LoadSprites()
 		{
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Logo", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MainButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MapButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MapTypeButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/TimeStockButtons", StripColumns = 2, StripRows = 2, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ItemRateButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/FuelLevelButtons", StripColumns = 2, StripRows = 3, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/OnOffButtons", StripColumns = 2, StripRows = 2, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ButtonFrame", StripRows = 2, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ButtonFrameSmall", StripRows = 2, OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/SliderArea", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/SliderArrow", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Logo", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MainButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MapButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/MapTypeButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/TimeStockButtons", StripColumns = 2, StripRows = 2, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ItemRateButtons", StripColumns = 2, StripRows = 4, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/FuelLevelButtons", StripColumns = 2, StripRows = 3, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/OnOffButtons", StripColumns = 2, StripRows = 2, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ButtonFrame", StripRows = 2, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ButtonFrameSmall", StripRows = 2, OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/SliderArea", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/SliderArrow", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/AutofireBox", StripRows = 2 });
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
-						SpritePath = "Menu/Closer", OriginModifications = new OriginModification[] { new OriginModification(170, Change.Horizontal), new OriginModification(170, Change.Vertical) }
+						SpritePath = "Menu/Closer", OriginModifications = new OriginModification[] { new OriginModification(170, Change.X), new OriginModification(170, Change.Y) }
 					});
 			
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/RobotArm", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/RobotArm", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
-						SpritePath = "Menu/RobotHand", StripRows = 1, OriginModifications = new OriginModification[] { new OriginModification(10, Change.Horizontal), new OriginModification(20, Change.Vertical) }
+						SpritePath = "Menu/RobotHand", StripRows = 1, OriginModifications = new OriginModification[] { new OriginModification(10, Change.X), new OriginModification(20, Change.Y) }
 					});
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
 						SpritePath = "Menu/ProductionTexts", StripColumns = 3
 					});
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/Gear", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/Gear", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ChangeRobotBox", Colors = GetColors(), StripColumns = 2 });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Menu/ChangeAutoFireBox", StripColumns = 2 });
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
-						SpritePath = "Interface/HUD", StripColumns = 3, OriginModifications = new OriginModification[] { new OriginModification(10, Change.Horizontal), new OriginModification(10, Change.Vertical) },
+						SpritePath = "Interface/HUD", StripColumns = 3, OriginModifications = new OriginModification[] { new OriginModification(10, Change.X), new OriginModification(10, Change.Y) },
 						Colors = GetColors()
 					});
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
-						SpritePath = "Interface/HUDNoEnergy", OriginModifications = new OriginModification[] { new OriginModification(10, Change.Horizontal), new OriginModification(10, Change.Vertical) },
+						SpritePath = "Interface/HUDNoEnergy", OriginModifications = new OriginModification[] { new OriginModification(10, Change.X), new OriginModification(10, Change.Y) },
 						Colors = GetColors()
 					});
 			
 			SpriteLibrary.LoadSprite(
-					new SpriteLoadingInformation { SpritePath = "Interface/Cog", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center, Colors = GetColors() });
+					new SpriteLoadingInformation { SpritePath = "Interface/Cog", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle, Colors = GetColors() });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/HudItems", StripColumns = 5, Colors = GetColors() });
 			SpriteLibrary.LoadSprite
 			(
 				new SpriteLoadingInformation
-					{ SpritePath = "Interface/Stock", StripColumns = 2, Colors = GetColors(), OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center }
+					{ SpritePath = "Interface/Stock", StripColumns = 2, Colors = GetColors(), OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle }
 			);
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/ScoreboardRace", StripColumns = 3, Colors = GetColors() });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/ScoreboardRaceStock", StripColumns = 3, Colors = GetColors() });
@@ -459,7 +459,7 @@ namespace MeanMachines
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/ScoreboardSingleplayer", StripColumns = 3, Colors = GetColors() });
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 					{
-						SpritePath = "Interface/PressStart", OriginModifications = new OriginModification[] { new OriginModification(125, Change.Horizontal), new OriginModification(75, Change.Vertical) }
+						SpritePath = "Interface/PressStart", OriginModifications = new OriginModification[] { new OriginModification(125, Change.X), new OriginModification(75, Change.Y) }
 					});
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/ScoreGuy", StripColumns = 2, Colors = GetColors() });
@@ -469,47 +469,47 @@ namespace MeanMachines
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/Ranks", StripColumns = 6 });
 			
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/GoalPointerSmall", OriginStartX = OriginStarts.Center });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Interface/GoalPointerSmall", OriginStartX = OriginStarts.Middle });
 			
 			SpriteLibrary.LoadSprite(
 				"Player/Rocket",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 				{
-					new OriginModification(75, Change.Horizontal),
-					new OriginModification(175, Change.Vertical)
+					new OriginModification(75, Change.X),
+					new OriginModification(175, Change.Y)
 				}, 2, 1, Sprite.MINIMAL_BOUNDING_BOX,
 				true,
 				GetColors());
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Head", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Bottom, ComplicatedShape = true, Colors = GetColors() });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Head", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.End, ComplicatedShape = true, Colors = GetColors() });
 			
 			SpriteLibrary.LoadSprite(
 				"Player/Eye",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 				{
-					new OriginModification(8, Change.Horizontal),
-					new OriginModification(13, Change.Vertical)
+					new OriginModification(8, Change.X),
+					new OriginModification(13, Change.Y)
 				}, 1, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());
 			
 			SpriteLibrary.LoadSprite(
 				"Player/Body",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 				{
-					new OriginModification(31, Change.Horizontal),
-					new OriginModification(57, Change.Vertical)
+					new OriginModification(31, Change.X),
+					new OriginModification(57, Change.Y)
 				}, 3, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());
 			
 			SpriteLibrary.LoadSprite(
 				"Player/Plates",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 				{
-					new OriginModification(31, Change.Horizontal),
-					new OriginModification(57, Change.Vertical)
+					new OriginModification(31, Change.X),
+					new OriginModification(57, Change.Y)
 				}, 5, 1, Sprite.MINIMAL_BOUNDING_BOX,
 				false, GetColors());
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
-					SpritePath = "Player/Armor", OriginModifications = new OriginModification[] { new OriginModification(50, Change.Horizontal), new OriginModification(47, Change.Vertical) },
+					SpritePath = "Player/Armor", OriginModifications = new OriginModification[] { new OriginModification(50, Change.X), new OriginModification(47, Change.Y) },
 					Colors = GetColors()
 				});
 			
@@ -517,92 +517,92 @@ namespace MeanMachines
 				"Player/Weapon",
   				default(OriginStarts), default(OriginStarts), new OriginModification[] 
 				{
-					new OriginModification(14, Change.Horizontal), 
-					new OriginModification(36, Change.Vertical)
+					new OriginModification(14, Change.X), 
+					new OriginModification(36, Change.Y)
 				}, 1, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());
 			SpriteLibrary.LoadSprite("Player/MissileLauncher",
   				default(OriginStarts), default(OriginStarts),
 				new OriginModification[] 
 				{
-					new OriginModification(14, Change.Horizontal), 
-					new OriginModification(36, Change.Vertical)
+					new OriginModification(14, Change.X), 
+					new OriginModification(36, Change.Y)
 				}, 1, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
-					SpritePath = "Player/MineLayer", OriginModifications = new OriginModification[] { new OriginModification(14, Change.Horizontal), new OriginModification(36, Change.Vertical) },
+					SpritePath = "Player/MineLayer", OriginModifications = new OriginModification[] { new OriginModification(14, Change.X), new OriginModification(36, Change.Y) },
 					Colors = GetColors()
 				});
 			
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/ChargeGlow", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center, StripColumns = 2, Colors = GetColors() });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Core", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Bottom });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/ChargeGlow", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle, StripColumns = 2, Colors = GetColors() });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Core", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.End });
 
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
-					SpritePath = "Player/Glow", OriginModifications = new OriginModification[] { new OriginModification(50, Change.Horizontal), new OriginModification(75, Change.Vertical) },
+					SpritePath = "Player/Glow", OriginModifications = new OriginModification[] { new OriginModification(50, Change.X), new OriginModification(75, Change.Y) },
 					Colors = GetColors()
 				});
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Thruster", OriginStartX = OriginStarts.Center, ComplicatedShape = true, Colors = GetColors() });
-			SpriteLibrary.LoadSprite("Player/ThrusterFlame", OriginStarts.Center, OriginStarts.Middle, null, 6);
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Thruster", OriginStartX = OriginStarts.Middle, ComplicatedShape = true, Colors = GetColors() });
+			SpriteLibrary.LoadSprite("Player/ThrusterFlame", OriginStarts.Middle, OriginStarts.Middle, null, 6);
 			
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Shield", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center, ComplicatedShape = true, Colors = GetColors() });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Player/Shield", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle, ComplicatedShape = true, Colors = GetColors() });
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "Player/HitArea", 
-					OriginStartX = OriginStarts.Center, 
-					OriginModifications = new OriginModification[] { new OriginModification(90, Change.Vertical) },
+					OriginStartX = OriginStarts.Middle, 
+					OriginModifications = new OriginModification[] { new OriginModification(90, Change.Y) },
 					ComplicatedShape = true
 				});
 			
-			SpriteLibrary.LoadSprite("Player/Shadow", OriginStarts.Center);
-			SpriteLibrary.LoadSprite("Shadow", OriginStarts.Center);
+			SpriteLibrary.LoadSprite("Player/Shadow", OriginStarts.Middle);
+			SpriteLibrary.LoadSprite("Shadow", OriginStarts.Middle);
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "Player/FuelMeter", StripColumns = 3,
-					OriginModifications = new OriginModification[] {new OriginModification(31, Change.Horizontal), new OriginModification(57, Change.Vertical)}
+					OriginModifications = new OriginModification[] {new OriginModification(31, Change.X), new OriginModification(57, Change.Y)}
 				});
 			
 			SpriteLibrary.LoadSprite(
 				"Bullets/BulletLarge",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 			    {
-					new OriginModification(15, Change.Horizontal),
-					new OriginModification(25, Change.Vertical)
+					new OriginModification(15, Change.X),
+					new OriginModification(25, Change.Y)
 				}, 1, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());
 			SpriteLibrary.LoadSprite(
 				"Bullets/Missile",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 			    {
-					new OriginModification(5, Change.Vertical)
+					new OriginModification(5, Change.Y)
 				}, 1, 1, Sprite.MINIMAL_BOUNDING_BOX, false, GetColors());			
-			SpriteLibrary.LoadSprite("Bullets/Explosion", OriginStarts.Center, OriginStarts.Center, null, 23);
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Bullets/Mine", OriginStartX = OriginStarts.Center, OriginStartY = OriginStarts.Center, Colors = GetColors() });
+			SpriteLibrary.LoadSprite("Bullets/Explosion", OriginStarts.Middle, OriginStarts.Middle, null, 23);
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Bullets/Mine", OriginStartX = OriginStarts.Middle, OriginStartY = OriginStarts.Middle, Colors = GetColors() });
 			
 			SpriteLibrary.LoadSprite(
 				"Environment/Ground",
 				default(OriginStarts), default(OriginStarts), new OriginModification[]
 			    {
-					new OriginModification(25, Change.Horizontal),
+					new OriginModification(25, Change.X),
 				},
 				1, 4);
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "Environment/VerticalGround",
-					OriginStartX = OriginStarts.Center,
-					OriginModifications = new OriginModification[] { new OriginModification(200, Change.Vertical) }
+					OriginStartX = OriginStarts.Middle,
+					OriginModifications = new OriginModification[] { new OriginModification(200, Change.Y) }
 				});
 			
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/Lava", OriginStartX = OriginStarts.Left, OriginStartY = OriginStarts.Top });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/LavaBottom", OriginStartX = OriginStarts.Left, OriginStartY = OriginStarts.Top });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/Lava", OriginStartX = OriginStarts.Start, OriginStartY = OriginStarts.Start });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/LavaBottom", OriginStartX = OriginStarts.Start, OriginStartY = OriginStarts.Start });
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "Environment/Turret",
 				 	OriginStartX = OriginStarts.Middle,
-					OriginStartY = OriginStarts.Center, 
-					OriginModifications = new OriginModification[] { new OriginModification(-10, Change.Horizontal) },
+					OriginStartY = OriginStarts.Middle, 
+					OriginModifications = new OriginModification[] { new OriginModification(-10, Change.X) },
 					Colors = GetColors(),
 					ComplicatedShape = true
 				});
@@ -611,28 +611,28 @@ namespace MeanMachines
 				{
 					SpritePath = "Environment/MineSpitter",
 				 	OriginStartX = OriginStarts.Middle,
-					OriginStartY = OriginStarts.Center, 
-					OriginModifications = new OriginModification[] { new OriginModification(-10, Change.Horizontal) },
+					OriginStartY = OriginStarts.Middle, 
+					OriginModifications = new OriginModification[] { new OriginModification(-10, Change.X) },
 					Colors = GetColors(),
 					ComplicatedShape = true
 				});
 			
 			// PowerUps
 			
-			SpriteLibrary.LoadSprite("PowerUps/MissileAmmo", OriginStarts.Center);
-			SpriteLibrary.LoadSprite("PowerUps/Armor", OriginStarts.Center);
-			SpriteLibrary.LoadSprite("PowerUps/FuelCell", OriginStarts.Center);
-			SpriteLibrary.LoadSprite("PowerUps/MineAmmo", OriginStarts.Center);
+			SpriteLibrary.LoadSprite("PowerUps/MissileAmmo", OriginStarts.Middle);
+			SpriteLibrary.LoadSprite("PowerUps/Armor", OriginStarts.Middle);
+			SpriteLibrary.LoadSprite("PowerUps/FuelCell", OriginStarts.Middle);
+			SpriteLibrary.LoadSprite("PowerUps/MineAmmo", OriginStarts.Middle);
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "PowerUps/Sheep",
-					OriginModifications = new OriginModification[] { new OriginModification(36, Change.Horizontal), new OriginModification(26, Change.Vertical) }
+					OriginModifications = new OriginModification[] { new OriginModification(36, Change.X), new OriginModification(26, Change.Y) }
 				});
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
 					SpritePath = "PowerUps/SheepDead",
-					OriginModifications = new OriginModification[] { new OriginModification(36, Change.Horizontal), new OriginModification(26, Change.Vertical) },
+					OriginModifications = new OriginModification[] { new OriginModification(36, Change.X), new OriginModification(26, Change.Y) },
 					StripColumns = 5
 				});
 		}

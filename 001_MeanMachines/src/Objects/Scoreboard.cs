@@ -34,7 +34,7 @@ namespace MeanMachines.Objects
                 path = "Interface/ScoreboardSingleplayer";
                 scoringType = ScoringTypes.Singleplayer;
             }
-            else if (GameEngine.Settings.GameType == GameTypes.Endless) {
+            else if (GameEngine.Settings.GameType == GameTypes.Race) {
                 if (GameEngine.Settings.EndCondition == EndConditions.Time) {
                     path = "Interface/ScoreboardRace";
                     scoringType = ScoringTypes.Race;

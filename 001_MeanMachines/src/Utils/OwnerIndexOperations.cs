@@ -5,7 +5,7 @@ namespace MeanMachines
 {
     public static class OwnerIndexOperations
     {
-		public static PlayerIndex ToPlayerIndex(OwnerIndex index)
+		public static PlayerIndex ToPlayerIndex(this OwnerIndex index)
 		{
 			if(index == OwnerIndex.None)
 			{

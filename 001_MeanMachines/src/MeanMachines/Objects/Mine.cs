@@ -34,7 +34,7 @@ namespace MeanMachines.Objects {
             if (Index == OwnerIndex.None)
                 Sprite = SpriteLibrary.Get("Bullets/Mine" + (int)Index);
             else
-                Sprite = SpriteLibrary.Get("Bullets/Mine" + (int)GameEngine.GetPlayer(Index).RobotIndex);
+                Sprite = SpriteLibrary.Get("Bullets/Mine" + (int)GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex);
         }
         #endregion
 

@@ -65,7 +65,7 @@ namespace MeanMachines.Scenes {
             };
             create.Start(300);
 
-            conveyorBelt = new Background<Inputs>(this, "Menu/ConveyorBelt", 3);
+            conveyorBelt = new Background<Inputs>(this, "Menu/ConveyorBelt", Background<Inputs>.BackgroundOptions.TileHorizontal);
             conveyorBelt.Position = new Vector2(-(conveyorBelt.Sprite.FrameWidth + 115), 725);
             conveyorBelt.Area = new Rectangle(0, 0, Width + conveyorBelt.Sprite.FrameWidth + 300, conveyorBelt.Sprite.FrameHeight);
             conveyorBelt.DepthValue -= 1;

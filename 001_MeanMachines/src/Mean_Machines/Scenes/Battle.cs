@@ -14,7 +14,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TALBETRA;
-using Talbetra = TALBETRA.Objects;
 using Object = System.Object;
 
 namespace MeanMachines.Scenes
@@ -93,7 +92,7 @@ namespace MeanMachines.Scenes
 					obj = AddWorldPart(typeAction.Type, typeAction.Position);
 				}
 				else if (action is ItemAction &&
-						this.GameEngine.Settings.ItemRate != ItemRates.Zero &&
+						this.GameEngine.Settings.ItemRate != ItemRates.None &&
 						Engine.Random.Next((int)this.GameEngine.Settings.ItemRate) == 0)
 				{
 					var itemAction = (ItemAction) action;
@@ -651,7 +650,7 @@ namespace MeanMachines.Scenes
 			this.LeftWallX = this.Width / 2 - 600;
 			this.RightWallX = this.Width / 2 + 600;
 
-			var f1 = new Background<Inputs>(this, "Environment/BackgroundWall", 2)
+			var f1 = new Background<Inputs>(this, "Environment/BackgroundWall", Background<Inputs>.BackgroundOptions.TileVertical)
 				{
 					Position = new Vector2(200, 0),
 					Distance = 300
@@ -665,7 +664,7 @@ namespace MeanMachines.Scenes
 			body.CreateFixture(shape);
 			body.CollisionCategories = MeanObject.WALLS;
 
-			var f2 = new Background<Inputs>(this, "Environment/Wall", 2)
+			var f2 = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
 				{
 					DepthValue = this.Lava.Overlay.DepthValue + 50
 				};
@@ -675,7 +674,7 @@ namespace MeanMachines.Scenes
 			body.CreateFixture(shape);
 			body.CollisionCategories = MeanObject.WALLS;
 
-			var f3 = new Background<Inputs>(this, "Environment/Wall", 2)
+			var f3 = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
 			{
 				SpriteEffect = SpriteEffects.FlipHorizontally
 			};
@@ -741,7 +740,7 @@ namespace MeanMachines.Scenes
 				}
 			}
 
-			if (this.GameEngine.Settings.EndCondition == EndConditions.Release)
+			if (this.GameEngine.Settings.EndCondition == EndConditions.Time)
 			{
 				if (this.GameEngine.Settings.TimeOrStock == int.MaxValue)
 				{
@@ -755,7 +754,7 @@ namespace MeanMachines.Scenes
 					this.TimeLeft = new TextArea<Inputs>(this, new Vector2(600, 160))
 					{
 						Blending = Color.White,
-						HorizontalAlignment = HorizontalAlignments.Center,
+						HorizontalAlignment = HorizontalAlignments.Middle,
 						InterfaceItem = true,
 						Font = "TimeLeft"
 					};
@@ -839,7 +838,7 @@ namespace MeanMachines.Scenes
 						throw new NotImplementedException();
 				}
 
-				if (this.GameEngine.Settings.ItemRate != ItemRates.Zero && this.GameEngine.Settings.TimeOrStock != int.MaxValue)
+				if (this.GameEngine.Settings.ItemRate != ItemRates.None && this.GameEngine.Settings.TimeOrStock != int.MaxValue)
 				{
 					this.itemTimer = new Timer(this);
 					this.itemTimer.Alarm += delegate
@@ -1018,7 +1017,7 @@ namespace MeanMachines.Scenes
 		{
 			if (this.Goal == null)
 			{
-				if (this.GameEngine.Settings.EndCondition == EndConditions.Release && this.GameEngine.Settings.GameType == GameTypes.Race && this.FrameNumber/(60f*this.Engine.FrameRate) >= this.GameEngine.Settings.TimeOrStock)
+				if (this.GameEngine.Settings.EndCondition == EndConditions.Time && this.GameEngine.Settings.GameType == GameTypes.Race && this.FrameNumber/(60f*this.Engine.FrameRate) >= this.GameEngine.Settings.TimeOrStock)
 				{
 					this.Goal = new Goal(this, new Vector2(this.Width / 2f - 600, this.workingHeight));
 					new GoalPointer(this);
@@ -1049,7 +1048,7 @@ namespace MeanMachines.Scenes
 				player.Ascend();
 				this.ascended++;
 
-				if ((this.GameEngine.Settings.GameType == GameTypes.Race && this.GameEngine.Settings.EndCondition == EndConditions.Release) || this.GameEngine.PlayersCount == 1)
+				if ((this.GameEngine.Settings.GameType == GameTypes.Race && this.GameEngine.Settings.EndCondition == EndConditions.Time) || this.GameEngine.PlayersCount == 1)
 				{
 					if (this.ascended == this.GameEngine.PlayersCount)
 					{
@@ -1060,19 +1059,19 @@ namespace MeanMachines.Scenes
 				{
 					if (this.ascended == this.GameEngine.PlayersCount - 1)
 					{
-						foreach (var rocket in this.GetEntities<Rocket>())
+						foreach (var rocket in this.Entities<Rocket>())
 						{
 							rocket.Phase();
 						}
 
-						foreach (var c in this.GetEntities<Core>())
+						foreach (var c in this.Entities<Core>())
 						{
 							this.Ascend(c);
 						}
 
 						this.ClearTimers(1337);
 
-						foreach (var hud in this.GetEntities<HUD>())
+						foreach (var hud in this.Entities<HUD>())
 						{
 							hud.Ascend();
 						}

@@ -11,7 +11,6 @@ using TALBETRA;
 
 using MeanMachines.Objects.Player;
 using System.Collections.Generic;
-using TALBETRA.ComponentModel;
 
 namespace MeanMachines.Objects.Menu
 {

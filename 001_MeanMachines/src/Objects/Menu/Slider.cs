@@ -61,8 +61,8 @@ namespace MeanMachines.Objects.Menu
             text = new TextArea<Inputs>(Scene, Position);
             text.Font = "Slider";
             text.DepthValue = DepthValue - 1;
-            text.HorizontalAlignment = HorizontalAlignments.Center;
-            text.VerticalAlignment = VerticalAlignments.Center;
+            text.HorizontalAlignment = HorizontalAlignments.Middle;
+            text.VerticalAlignment = VerticalAlignments.Middle;
             Attach(text);
 
             // LEFT

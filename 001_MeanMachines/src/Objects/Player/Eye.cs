@@ -17,7 +17,7 @@ namespace MeanMachines.Objects.Player
         {
             if (IsJointed && Creator.Index != OwnerIndex.None)
             {
-                Vector2 input = Input.GetVector(VectorInputs.Aim, Creator.PlayerIndex);
+                Vector2 input = Input.GetVector(VectorInputs.ThumbstickRight, Creator.PlayerIndex);
                 input = new Vector2(input.X, -input.Y);
                 if (input.Length() > 0.1f)
                 {

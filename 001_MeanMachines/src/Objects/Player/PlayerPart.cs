@@ -76,7 +76,7 @@ namespace MeanMachines.Objects.Player
             {
                 fade = false;
                 Blending = Color.Lerp(startBlending,
-                    GameEngine.GetColor(GameEngine.GetPlayer(Creator.PlayerIndex).RobotIndex), fadeAmount);
+                    GameEngine.GetColor((PlayerIndex)GameEngine.GetPlayer(Creator.PlayerIndex).RobotIndex), fadeAmount);
                 fadeAmount += 1f / 60f;
 
                 fade = true;

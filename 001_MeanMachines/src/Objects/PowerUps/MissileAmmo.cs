@@ -14,7 +14,7 @@ namespace MeanMachines.Objects.PowerUps
         protected override void Affect(Player.Core taker)
         {
             AudioPlayer.PlaySound("Ammo", taker);
-            if (Battle.GetPlayerInformation(taker.PlayerIndex).SecondaryWeapon == WeaponTypes.None)
+            if (Battle.GetPlayerInformation(taker.PlayerIndex).SecondaryWeapon == WeaponTypes.Normal)
             {
                 Battle.GetPlayerInformation(taker.PlayerIndex).SecondaryWeapon = WeaponTypes.MissileLauncher;
                 if (taker.Weapon.IsJointed)

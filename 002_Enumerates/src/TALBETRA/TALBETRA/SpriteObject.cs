@@ -4,6 +4,9 @@ namespace TALBETRA
 {
     public class SpriteObject<Inputs> : GameObject<Inputs>
     {
+        /// <summary>Step a frame for values that ease towards a goal</summary>
+        protected const float UPDATE_SPEED = 0.1f;
+
         #region Sprite
 
         private Sprite sprite = null;

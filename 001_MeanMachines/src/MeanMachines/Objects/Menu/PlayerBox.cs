@@ -39,11 +39,11 @@ namespace MeanMachines.Objects.Menu
 
             text = new TextArea<Inputs>(Scene, Position + new Vector2(25, 20));
             text.Size = new Vector2(575, 70);
-            text.VerticalAlignment = VerticalAlignments.Center;
-            text.HorizontalAlignment = HorizontalAlignments.Center;
+            text.VerticalAlignment = VerticalAlignments.Middle;
+            text.HorizontalAlignment = HorizontalAlignments.Middle;
             text.Font = "PlayerBox";
             text.DepthValue = DepthValue - 2;
-            text.OverflowAction = OverflowActions.Ellipse;
+            text.OverflowAction = OverflowActions.Clip;
             text.Blending = new Color(13, 48, 16);
             Attach(text);
 

@@ -50,14 +50,14 @@ namespace MeanMachines.Objects.Player
             FrameIndex = 3;
             
             ammo = new TextArea<Inputs>(Scene, Position + new Vector2(8, 40));
-            ammo.HorizontalAlignment = HorizontalAlignments.Centered;
-            ammo.VerticalAlignment = VerticalAlignments.Center;
+            ammo.HorizontalAlignment = HorizontalAlignments.Middle;
+            ammo.VerticalAlignment = VerticalAlignments.Middle;
             ammo.Size = new Vector2(25, 25);
             ammo.Font = "HUDAmmo";
             ammo.Text = "0";
             ammo.DepthValue = DepthValue - 1;
             ammo.Blending = Color.Black;
-            ammo.OverflowAction = OverflowActions.Scroll;
+            ammo.OverflowAction = OverflowActions.Nothing;
             Attach(ammo);
 
             var icon = new Tile<Inputs>(Scene, Position);

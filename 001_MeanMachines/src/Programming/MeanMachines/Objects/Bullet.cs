@@ -87,7 +87,7 @@ namespace MeanMachines.Objects
             }
             else
             {
-                Sprite = SpriteLibrary.Get("Bullets/BulletLarge" + (int)this.GameEngine.GetPlayer(Index).RobotIndex);
+                Sprite = SpriteLibrary.Get("Bullets/BulletLarge" + (int)this.GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex);
             }
 
             if (Index != OwnerIndex.None)
@@ -156,7 +156,7 @@ namespace MeanMachines.Objects
 
                     if (ownage.Index != OwnerIndex.None)
                     {
-                        Input.AddRumbleEvent(new RumbleEvent(ownage.Index.ToPlayerIndex(), 1f, 20, RumbleType.SimpleSmooth));
+                        Input.AddRumbleEvent(new RumbleEvent(ownage.Index.ToPlayerIndex(), 1f, 20, RumbleType.LowFrequency));
                     }
                 }
                 if (Damage <= 0 || Scale.X < 0.5f)

@@ -159,9 +159,9 @@ namespace MeanMachines.Objects
             area.Text = (Engine as GameEngine).GetPlayer(index).Name;
             area.Blending = GameEngine.GetDrawColors()[(int)(Engine as GameEngine).GetPlayer(index).RobotIndex];
             area.DepthValue = DepthValue - 1;
-            area.HorizontalAlignment = HorizontalAlignments.Center;
+            area.HorizontalAlignment = HorizontalAlignments.Middle;
             area.VerticalAlignment = VerticalAlignments.Top;
-            area.OverflowAction = OverflowActions.Shrink;
+            area.OverflowAction = OverflowActions.Scale;
             Attach(area);
 
             info = (Scene as Battle).GetPlayerInformation(index);
@@ -402,8 +402,8 @@ namespace MeanMachines.Objects
         {
             base.Draw(gameTime);
 
-            SpriteBatch.DrawText(sum, Position + new Vector2(68, 122), hits.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(Color.Black, Alpha), Depth - 1e-7f);
-            SpriteBatch.DrawText(sum, Position + new Vector2(153, 122), ToScore(scores[0]), HorizontalAlignments.Center, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(POSITIVE, Alpha), Depth - 1e-7f);
+            SpriteBatch.DrawText(sum, Position + new Vector2(68, 122), hits.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(Color.Black, Alpha), Depth - 1e-7f);
+            SpriteBatch.DrawText(sum, Position + new Vector2(153, 122), ToScore(scores[0]), HorizontalAlignments.Middle, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(POSITIVE, Alpha), Depth - 1e-7f);
 
             List<TALBETRA.Tuple<string, Color>> tupleContent = new List<TALBETRA.Tuple<string, Color>>();
             if (CountIndex > 0)
@@ -432,8 +432,8 @@ namespace MeanMachines.Objects
                 else if (tupleContent.Count == 0)
                     tupleContent.Add(new TALBETRA.Tuple<string, Color>("-", Color.Black));
                 DrawMultiColorString(tupleContent.ToArray(), Position + new Vector2(68, 144));
-                SpriteBatch.DrawText(sum, Position + new Vector2(68, 166), partsWrecked.Sum().ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
-                SpriteBatch.DrawText(sum, Position + new Vector2(153, 166), ToScore(scores[1]), HorizontalAlignments.Center, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
+                SpriteBatch.DrawText(sum, Position + new Vector2(68, 166), partsWrecked.Sum().ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                SpriteBatch.DrawText(sum, Position + new Vector2(153, 166), ToScore(scores[1]), HorizontalAlignments.Middle, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
             }
             if (CountIndex > 1 && ScoringType != Scoreboard.ScoringTypes.Singleplayer)
             {
@@ -462,64 +462,64 @@ namespace MeanMachines.Objects
                 else if (tupleContent.Count == 0)
                     tupleContent.Add(new TALBETRA.Tuple<string, Color>("-", Color.Black));
                 DrawMultiColorString(tupleContent.ToArray(), Position + new Vector2(68, 212));
-                SpriteBatch.DrawText(sum, Position + new Vector2(68, 236 + FirstSingleplayerOffset), kills.Sum().ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
-                SpriteBatch.DrawText(sum, Position + new Vector2(153, 236 + FirstSingleplayerOffset), ToScore(scores[2]), HorizontalAlignments.Center, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
+                SpriteBatch.DrawText(sum, Position + new Vector2(68, 236 + FirstSingleplayerOffset), kills.Sum().ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                SpriteBatch.DrawText(sum, Position + new Vector2(153, 236 + FirstSingleplayerOffset), ToScore(scores[2]), HorizontalAlignments.Middle, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
             }
             if (ScoringType != Scoreboard.ScoringTypes.Battle)
             {
                 if (CountIndex > 2)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 281 + FirstSingleplayerOffset), (travelDistance / 80).ToString() + " m", HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
-                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 281 + FirstSingleplayerOffset), ToScore(scores[3]), HorizontalAlignments.Center, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 281 + FirstSingleplayerOffset), (travelDistance / 80).ToString() + " m", HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 281 + FirstSingleplayerOffset), ToScore(scores[3]), HorizontalAlignments.Middle, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
                 }
                 if (CountIndex > 3 && ScoringType == Scoreboard.ScoringTypes.Race)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 303 + FirstSingleplayerOffset + RaceWithStockOffset), info.FinishPosition.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
-                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 303 + FirstSingleplayerOffset + RaceWithStockOffset), ToScore(scores[4]), HorizontalAlignments.Center, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 303 + FirstSingleplayerOffset + RaceWithStockOffset), info.FinishPosition.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 303 + FirstSingleplayerOffset + RaceWithStockOffset), ToScore(scores[4]), HorizontalAlignments.Middle, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
                 }
             }
             if (ScoringType != Scoreboard.ScoringTypes.Singleplayer)
             {
                 if (CountIndex > 4)
                 {
-                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 350 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), destroyed.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
+                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 350 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), destroyed.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
                 }
                 if (CountIndex > 5)
                 {
-                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 372 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), selfdestructs.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
+                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 372 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), selfdestructs.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
                 }
                 if (CountIndex > 6)
                 {
-                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 394 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), scorched.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
+                    SpriteBatch.DrawText(partSum, Position + new Vector2(68, 394 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), scorched.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Gray, Depth - 1e-7f);
                 }
                 if (CountIndex > 4)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 417 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), (destroyed + selfdestructs + scorched).ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
-                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 417 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ToScore(scores[5]), HorizontalAlignments.Center, VerticalAlignments.Middle, NEGATIVE, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 417 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), (destroyed + selfdestructs + scorched).ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(153, 417 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ToScore(scores[5]), HorizontalAlignments.Middle, VerticalAlignments.Middle, NEGATIVE, Depth - 1e-7f);
                 }
                 if (CountIndex > 7)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 464 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), accuracy.ToString() + " %", HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 464 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), accuracy.ToString() + " %", HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
                 }
                 if (CountIndex > 8)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 485 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), itemsCollected.ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 485 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), itemsCollected.ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
                 }
                 if (CountIndex > 9)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 508 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), (damageDealt * 10).ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(48, 508 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), (damageDealt * 10).ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
                 }
                 for (int i = 0; i < 3; ++i)
                 {
                     if (achievementAwarded[i])
                     {
                         SpriteBatch.Draw(achievements[i].Texture, Position + new Vector2(83, 448 + 22 * i + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), achievements[i].GetSourceRectangle(0), Blending, DrawAngle, achievements[i].GetOrigin(SpriteEffect), Scale, SpriteEffect, Depth - 1e-7f);
-                        SpriteBatch.DrawText(achievement, Position + new Vector2(132, 465 + 22 * i + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ACHIEVEMENTS_NAME[i] + " +" + scores[6 + i].ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 2e-7f);
+                        SpriteBatch.DrawText(achievement, Position + new Vector2(132, 465 + 22 * i + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ACHIEVEMENTS_NAME[i] + " +" + scores[6 + i].ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 2e-7f);
                     }
                 }
             }
 
-            SpriteBatch.DrawText(total, Position + new Vector2(96, 577 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), scores.Sum().ToString(), HorizontalAlignments.Center, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(scores.Sum() < 0 ? NEGATIVE : Color.Black, Alpha), Depth - 1e-7f);
+            SpriteBatch.DrawText(total, Position + new Vector2(96, 577 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), scores.Sum().ToString(), HorizontalAlignments.Middle, VerticalAlignments.Middle, HelpFunctions.ChangeAlpha(scores.Sum() < 0 ? NEGATIVE : Color.Black, Alpha), Depth - 1e-7f);
 
             if (Rank >= 0)
             {
@@ -530,7 +530,7 @@ namespace MeanMachines.Objects
                     frame = 4;
                 SpriteBatch.Draw(ranks.Texture, Position + new Vector2(135, 570 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ranks.GetSourceRectangle(frame), Blending, DrawAngle, ranks.GetOrigin(SpriteEffect), Scale, SpriteEffect, Depth - 3e-7f);
                 if (frame == 4)
-                    SpriteBatch.DrawText(rankFont, Position + new Vector2(160, 605 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), "#" + (Rank + 1), HorizontalAlignments.Center, VerticalAlignments.Middle, Color.Black, Depth - 4e-7f);
+                    SpriteBatch.DrawText(rankFont, Position + new Vector2(160, 605 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), "#" + (Rank + 1), HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 4e-7f);
             }
         }
 

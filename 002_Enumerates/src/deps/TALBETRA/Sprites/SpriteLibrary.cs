@@ -79,7 +79,6 @@ namespace TALBETRA {
         }
 
         private void LoadSprites(int workerIndex) {
-            Thread.CurrentThread.SetProcessorAffinity(affrinityIds[workerIndex]);
             for (int i = GetNextToCheck(); i < toLoad.Count; i = GetNextToCheck()) {
                 AddSprite(toLoad[i]);
             }

@@ -32,16 +32,16 @@ namespace MeanMachines.Objects.Menu
         private Vector2 coverOffset; // När man väljer Singleplayer så förskjuts tavlorna detta värde.
         private Settings settingsBeforePractice; // Sparar inställningar innför att man börjar träningsläge.
         private Settings settingsBeforeSingleplayer; // Ungefär samma sak som settingsBeforePractice.
-        private Tile<Inputs>[,] buttons; // Alla knappar i menyn. Och sliders.
-        private Button[] mapTypeButtons; // Vissa knappar kan ändra status ifall man väljer ta battle/race.
-        private Button[] mapButtons;
+        private Tile<Inputs>[,] buttons = new Tile<Inputs>[5, 13]; // Alla knappar i menyn. Och sliders.
+        private Button[] mapTypeButtons = new Button[4]; // Vissa knappar kan ändra status ifall man väljer ta battle/race.
+        private Button[] mapButtons = new Button[4];
         private Point buttonPointer; // Vilken knapp som man har valt.
-        private TextArea<Inputs>[,] highscoreEntries; // Highscore-bren.
-        private PlayerBox[] playerBoxes; // Förhandsvisar kanerna spelarna.
+        private TextArea<Inputs>[,] highscoreEntries = new TextArea<Inputs>[10, 3]; // Highscore-bren.
+        private PlayerBox[] playerBoxes = new PlayerBox[4]; // Förhandsvisar kanerna spelarna.
         private PlayerBox playerBox; // Ägaren av denna box ändras beroende på vad som väljs.
         private PlayerIndex currentPlayerIndex; // Ägaren av playerBox.
         private Tile<Inputs> getReady;
-        private Tile<Inputs>[] closers; // De svarta balkarna i men menyn som stänger in menyn.
+        private Tile<Inputs>[] closers = new Tile<Inputs>[4]; // De svarta balkarna i men menyn som stänger in menyn.
         private float closeValue; // Hur långt in balkarna skall är.
         public float CloseValue { get { return closeValue; } private set { closeValue = value; closers[0].Position = new Vector2(-5 * 23f + CloseValue * (Scene.Width / 2 + 5 * 23), Scene.Height / 2); closers[1].Position = new Vector2(Scene.Width + 5 * 23 - CloseValue * (Scene.Width / 2 + 5 * 23), Scene.Height / 2); closers[2].Position = new Vector2(Scene.Width / 2, CloseValue * Scene.Height / 2f); closers[3].Position = new Vector2(Scene.Width / 2, Scene.Height - CloseValue * Scene.Height / 2f); if (CloseValue < 0f) foreach (Tile<Inputs> b in closers) b.Visible = false; } }
         private Instructions instructions; // När man är i menyn visas instruktionslådan.
@@ -58,7 +58,7 @@ namespace MeanMachines.Objects.Menu
             : base(scene, Vector2.Zero) // Detta och nästa koden är svår att läsa, det mesta handlar om själva menyn, inställningarna och sånt.
         {
             menuScene = scene;
-            new Background<Inputs>(Scene, "Menu/Background", 1) { Area = new Rectangle(0, 0, Scene.Width + 250, Scene.Height), Position = new Vector2(-5 * 23f, 0f) };
+            new Background<Inputs>(Scene, "Menu/Background", Background<Inputs>.BackgroundOptions.Tile) { Area = new Rectangle(0, 0, Scene.Width + 250, Scene.Height), Position = new Vector2(-5 * 23f, 0f) };
             instructions = new Instructions(Scene);
             for (int i = 0; i < 4; i++)
             {
@@ -327,13 +327,13 @@ namespace MeanMachines.Objects.Menu
                         switch (z)
                         {
                             case 0:
-                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(60 + 470 * j, 90 + 34 * i)) { Size = new Vector2(190f, 25f), HorizontalAlignment = HorizontalAlignments.Centered, VerticalAlignment = VerticalAlignments.Centered, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Shrink };
+                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(60 + 470 * j, 90 + 34 * i)) { Size = new Vector2(190f, 25f), HorizontalAlignment = HorizontalAlignments.Middle, VerticalAlignment = VerticalAlignments.Middle, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Scale };
                                 break;
                             case 1:
-                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(275 + 470 * j, 90 + 34 * i)) { Size = new Vector2(103f, 25f), HorizontalAlignment = HorizontalAlignments.Centered, VerticalAlignment = VerticalAlignments.Centered, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Shrink };
+                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(275 + 470 * j, 90 + 34 * i)) { Size = new Vector2(103f, 25f), HorizontalAlignment = HorizontalAlignments.Middle, VerticalAlignment = VerticalAlignments.Middle, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Scale };
                                 break;
                             case 2:
-                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(400 + 470 * j, 90 + 34 * i)) { Size = new Vector2(67f, 25f), HorizontalAlignment = HorizontalAlignments.Centered, VerticalAlignment = VerticalAlignments.Centered, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Shrink };
+                                highscoreEntries[i + (j * 5), z] = new TextArea<Inputs>(Scene, highscoreBoard.Position + new Vector2(400 + 470 * j, 90 + 34 * i)) { Size = new Vector2(67f, 25f), HorizontalAlignment = HorizontalAlignments.Middle, VerticalAlignment = VerticalAlignments.Middle, Font = "HighscoreEntry", DepthValue = highscoreBoard.DepthValue - 1, OverflowAction = OverflowActions.Scale };
                                 break;
                         }
                         highscoreBoard.Attach(highscoreEntries[i + (j * 5), z]);
@@ -386,7 +386,7 @@ namespace MeanMachines.Objects.Menu
                 {
                     bool changed = false;
                     PlayerIndex player = (PlayerIndex)i;
-                    if (Input.Get(Inputs.MenuLeft, InputState.Touched, player)) // Här är koden basic, och typ det mesta fungerar likadant med höger, up och down.
+                    if (Input.Get(Inputs.MenuLeft, InputState.Pressed, player)) // Här är koden basic, och typ det mesta fungerar likadant med höger, up och down.
                     {
                         if (buttons[buttonPointer.X, buttonPointer.Y] is Slider)
                         {
@@ -399,7 +399,7 @@ namespace MeanMachines.Objects.Menu
                             changed = true;
                         }
                     }
-                    else if (Input.Get(Inputs.MenuLeft, InputState.Active, player) && buttons[buttonPointer.X, buttonPointer.Y] is Slider)
+                    else if (Input.Get(Inputs.MenuLeft, InputState.Down, player) && buttons[buttonPointer.X, buttonPointer.Y] is Slider)
                     {
                         sliderBuffer += sliderSpeed;
                         sliderSpeed += 0.0025f;
@@ -411,7 +411,7 @@ namespace MeanMachines.Objects.Menu
                         moveSlider = true;
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.MenuRight, InputState.Touched, player))
+                    else if (Input.Get(Inputs.MenuRight, InputState.Pressed, player))
                     {
                         if (buttons[buttonPointer.X, buttonPointer.Y] is Slider)
                         {
@@ -424,7 +424,7 @@ namespace MeanMachines.Objects.Menu
                             changed = true;
                         }
                     }
-                    else if (Input.Get(Inputs.MenuRight, InputState.Active, player) && buttons[buttonPointer.X, buttonPointer.Y] is Slider)
+                    else if (Input.Get(Inputs.MenuRight, InputState.Down, player) && buttons[buttonPointer.X, buttonPointer.Y] is Slider)
                     {
                         sliderBuffer += sliderSpeed;
                         sliderSpeed += 0.0025f;
@@ -436,7 +436,7 @@ namespace MeanMachines.Objects.Menu
                         moveSlider = true;
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.MenuUp, InputState.Touched, player) && buttonPointer.Y > 0)
+                    else if (Input.Get(Inputs.MenuUp, InputState.Pressed, player) && buttonPointer.Y > 0)
                     {
                         buttonPointer.Y -= 1;
                         if (coverOffset == COVER_OFFSET_PRACTICE && buttonPointer.Y >= 3 && buttonPointer.Y <= 6)
@@ -448,7 +448,7 @@ namespace MeanMachines.Objects.Menu
                             buttonPointer.X++;
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.MenuDown, InputState.Touched, player) && buttonPointer.Y < buttons.GetLength(1) - 1)
+                    else if (Input.Get(Inputs.MenuDown, InputState.Pressed, player) && buttonPointer.Y < buttons.GetLength(1) - 1)
                     {
                         buttonPointer.Y += 1;
                         if (coverOffset == COVER_OFFSET_PRACTICE && buttonPointer.Y >= 3 && buttonPointer.Y <= 6)
@@ -460,17 +460,17 @@ namespace MeanMachines.Objects.Menu
                             buttonPointer.X++;
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.ToggleAutofire, InputState.Touched, player) && GameEngine.PlayerIsConnected(player))
+                    else if (Input.Get(Inputs.ToggleAutofire, InputState.Pressed, player) && GameEngine.PlayerIsConnected(player))
                     {
                         GameEngine.GetPlayer(player).AutoFire = !GameEngine.GetPlayer(player).AutoFire;
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.NextRobot, InputState.Touched, player) && GameEngine.PlayerIsConnected(player))
+                    else if (Input.Get(Inputs.NextRobot, InputState.Pressed, player) && GameEngine.PlayerIsConnected(player))
                     {
                         GameEngine.NextRobot(player);
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.MenuClick, InputState.Touched, player) || (coverOffset == COVER_OFFSET_SINGLEPLAYER && Input.Get(Inputs.Connect, InputState.Touched, player)))
+                    else if (Input.Get(Inputs.MenuClick, InputState.Pressed, player) || (coverOffset == COVER_OFFSET_SINGLEPLAYER && Input.Get(Inputs.Connect, InputState.Pressed, player)))
                     {
                         if (buttonPointer.Y >= 1 && buttonPointer.Y <= 2)
                             ((Button)buttons[buttonPointer.X, buttonPointer.Y]).Click();
@@ -481,14 +481,14 @@ namespace MeanMachines.Objects.Menu
                         }
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.Connect, InputState.Touched, player) && !GameEngine.PlayerIsConnected(player) && coverOffset != COVER_OFFSET_SINGLEPLAYER)
+                    else if (Input.Get(Inputs.Connect, InputState.Pressed, player) && !GameEngine.PlayerIsConnected(player) && coverOffset != COVER_OFFSET_SINGLEPLAYER)
                     {
                         GameEngine.ConnectPlayer(player);
                         UpdatePlayers();
                         AudioPlayer.PlaySound("Threat" + (int)GameEngine.GetPlayer(player).RobotIndex);
                         changed = true;
                     }
-                    else if (Input.Get(Inputs.Disconnect, InputState.Touched, player) && GameEngine.PlayerIsConnected(player) && coverOffset != COVER_OFFSET_SINGLEPLAYER)
+                    else if (Input.Get(Inputs.Disconnect, InputState.Pressed, player) && GameEngine.PlayerIsConnected(player) && coverOffset != COVER_OFFSET_SINGLEPLAYER)
                     {
                         GameEngine.DisconnectPlayer(player);
                         AudioPlayer.PlaySound("Disconnect");

@@ -53,22 +53,22 @@ namespace MeanMachines.Objects.Player
 			InterfaceItem = true;
 
 			var name = new TextArea<Inputs>(Scene, Position + new Vector2(30f, 0f));
-			name.HorizontalAlignment = HorizontalAlignments.Center;
+			name.HorizontalAlignment = HorizontalAlignments.Middle;
 			name.VerticalAlignment = VerticalAlignments.Middle;
 			name.Size = new Vector2(115f, 25f);
 			name.Font = "HUDName";
-			name.OverflowAction = OverflowActions.TrimEnd;
+			name.OverflowAction = OverflowActions.Clip;
 			name.Text = ((GameEngine)Engine).GetPlayer(Info.Index).Name;
 			name.DepthValue = DepthValue - 1;
 			name.Blending = Color.Black;
 			Attach(name);
 
 			score = new TextArea<Inputs>(Scene, Position + new Vector2(168f, 2f));
-			score.HorizontalAlignment = HorizontalAlignments.Center;
+			score.HorizontalAlignment = HorizontalAlignments.Middle;
 			score.VerticalAlignment = VerticalAlignments.Middle;
 			score.Size = new Vector2(48f, 28f);
 			score.Font = "HUDScore";
-			score.OverflowAction = OverflowActions.TrimEnd;
+			score.OverflowAction = OverflowActions.Clip;
 			score.Text = "0";
 			score.DepthValue = DepthValue - 1;
 			score.Blending = Color.Black;

@@ -85,8 +85,8 @@ namespace MeanMachines.Objects.Player
 			{
 				if (Creator.Index != OwnerIndex.None)
 				{
-					force = -Math.Max(0f, Input.GetVector(VectorInputs.Thrusters, Creator.PlayerIndex).Y);
-					if (Input.Get(Inputs.Thrust, InputState.DownOrPressed, Creator.PlayerIndex))
+					force = -Math.Max(0f, Input.GetVector(VectorInputs.ThumbstickLeft, Creator.PlayerIndex).Y);
+					if (Input.Get(Inputs.Thrust, InputState.Down, Creator.PlayerIndex))
 						force = -1f;
 				}
 
@@ -101,7 +101,7 @@ namespace MeanMachines.Objects.Player
 							Input.AddRumbleEvent(new RumbleEvent(Creator.PlayerIndex,
 							                                     1f -
 							                                     (Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel -
-							                                      FUEL_RUMBLE_PERCENT) / FUEL_RUMBLE_PERCENT));
+							                                      FUEL_RUMBLE_PERCENT) / FUEL_RUMBLE_PERCENT, 1, RumbleType.LowFrequency));
 					}
 					else
 					{
@@ -109,7 +109,7 @@ namespace MeanMachines.Objects.Player
 					}
 				}
 
-				var solid = (Solid)Battle.FirstEncounter(this, Directions.Below, typeof (Solid));
+				var solid = (Solid)Battle.FirstEncounter(this, Directions.Down, typeof (Solid));
 				if (solid != null && BoundingBox.Top < solid.BoundingBox.Top)
 				{
 					var distance = solid.BoundingBox.Top - BoundingBox.Bottom;
@@ -122,10 +122,10 @@ namespace MeanMachines.Objects.Player
 				
 				if (Creator.Index != OwnerIndex.None)
 				{
-					sideMovement = Input.GetVector(VectorInputs.Thrusters, Creator.PlayerIndex).X;
-					if (Input.Get(Inputs.Left, InputState.DownOrPressed, Creator.PlayerIndex))
+					sideMovement = Input.GetVector(VectorInputs.ThumbstickLeft, Creator.PlayerIndex).X;
+					if (Input.Get(Inputs.Left, InputState.Down, Creator.PlayerIndex))
 						sideMovement = -1f;
-					else if (Input.Get(Inputs.Right, InputState.DownOrPressed, Creator.PlayerIndex))
+					else if (Input.Get(Inputs.Right, InputState.Down, Creator.PlayerIndex))
 						sideMovement = 1f;
 				}
 				var rotation = (HelpFunctions.ToZeroToTwoPiFormat(Angle + MathHelper.PiOver2) - MathHelper.PiOver2) +

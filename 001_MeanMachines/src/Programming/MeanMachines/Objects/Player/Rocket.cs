@@ -23,7 +23,7 @@ namespace MeanMachines.Objects.Player
 
         public Rocket(Battle scene, Vector2 position, OwnerIndex index) : base(scene, position,index)
         {
-            Sprite = SpriteLibrary.Get("Player/Rocket" + (int)(Index == OwnerIndex.None ? Robots.Blanc : GameEngine.GetPlayer(Index).RobotIndex));
+            Sprite = SpriteLibrary.Get("Player/Rocket" + (int)(Index == OwnerIndex.None ? Robots.Blanc : GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex));
             Body.CollisionCategories = GetCollisionCategory(Index);
 
             DepthValue = Battle.Lava.Overlay.DepthValue + 10;
@@ -75,7 +75,7 @@ namespace MeanMachines.Objects.Player
 
   
                 var core = new Core(Battle, new Vector2(coreRect.X,coreRect.Y) + coreTexture.GetOrigin(Microsoft.Xna.Framework.Graphics.SpriteEffects.None), Index);
-                AudioPlayer.PlaySound("Threat" + (int)(Index == OwnerIndex.None ? Robots.Blanc : GameEngine.GetPlayer(Index).RobotIndex), core);
+                AudioPlayer.PlaySound("Threat" + (int)(Index == OwnerIndex.None ? Robots.Blanc : GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex), core);
                 Body.CollidesWith = Category.None;
                 FrameIndex = 1;
             }
@@ -111,7 +111,7 @@ namespace MeanMachines.Objects.Player
             var rot = 0f;
             if (Index != OwnerIndex.None)
             {
-                rot = -Input.GetVector(VectorInputs.MenuSelect, Index).X;
+                rot = -Input.GetVector(VectorInputs.ThumbstickLeft, Index.ToPlayerIndex()).X;
             }
 
             var desiredAngle = (HelpFunctions.ToZeroToTwoPiFormat(Angle+(float)(Math.PI/2))-(float)(Math.PI/2)-(rot/1.5f));
@@ -126,7 +126,7 @@ namespace MeanMachines.Objects.Player
         /// <param name="gameTime"></param>
         public override void UpdateEnd(GameTime gameTime)
         {
-            if (Position.Y - Battle.View.Area.Top < 400f || (Index != OwnerIndex.None && Input.Get(Inputs.Eject, InputState.Pressed, Index) && BoundingBox.Bottom < Battle.View.Area.Bottom - 25))
+            if (Position.Y - Battle.View.Area.Top < 400f || (Index != OwnerIndex.None && Input.Get(Inputs.Eject, InputState.Pressed, Index.ToPlayerIndex()) && BoundingBox.Bottom < Battle.View.Area.Bottom - 25))
             {
                 Phase();
             }

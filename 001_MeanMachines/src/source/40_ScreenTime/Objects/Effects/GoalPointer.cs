@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using TALBETRA;
-using TALBETRA.IO;
 using MeanMachines.Objects.Player;
 using MeanMachines.Scenes;
 using System.Xml.Serialization;
@@ -30,8 +29,8 @@ namespace MeanMachines.Objects
             text = new TextArea<Inputs>(Scene, Position + new Vector2(-40, 42));
             text.DepthValue = DepthValue - 1;
             text.Size = new Vector2(80, 20);
-            text.HorizontalAlignment = HorizontalAlignments.Center;
-            text.VerticalAlignment = VerticalAlignments.Center;
+            text.HorizontalAlignment = HorizontalAlignments.Middle;
+            text.VerticalAlignment = VerticalAlignments.Middle;
 
             Attach(text);
 		}

@@ -194,7 +194,7 @@ namespace MeanMachines.Objects.Player
         {
             if (Index != OwnerIndex.None)
             {
-                Aim = Input.GetVector(VectorInputs.Aim, PlayerIndex);
+                Aim = Input.GetVector(VectorInputs.ThumbstickRight, PlayerIndex);
                 Aim = new Vector2(Aim.X, -Aim.Y);
             }
             base.UpdateBegin(gameTime);
@@ -204,7 +204,7 @@ namespace MeanMachines.Objects.Player
         public override void Update(GameTime gameTime)
         {
             
-			if (GameEngine.Settings.GameType == GameTypes.Endurance)
+			if (GameEngine.Settings.GameType == GameTypes.Race)
 			{
 				Rectangle bounds = BoundingBox;
 				float playerDistance = bounds.Top - Scene.View.Area.Top;
@@ -302,7 +302,7 @@ namespace MeanMachines.Objects.Player
                 }
                 if (Index != OwnerIndex.None)
                 {
-                    Input.AddRumbleEvent(new RumbleEvent(PlayerIndex, 1, 40, RumbleType.Both));
+                    Input.AddRumbleEvent(new RumbleEvent(PlayerIndex, 1, 40, RumbleType.LowFrequency));
                 }
                 
 				if (Index != OwnerIndex.None)
@@ -361,7 +361,7 @@ namespace MeanMachines.Objects.Player
                             Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Kills[(int)Index]++;
 							Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Score += 100;
                             lastAttacker = LastAttacker;
-                            AudioPlayer.PlaySound("Haha" + (int)GameEngine.GetPlayer(LastAttacker).RobotIndex, this);
+                            AudioPlayer.PlaySound("Haha" + (int)GameEngine.GetPlayer(LastAttacker.ToPlayerIndex()).RobotIndex, this);
                         }
 						Battle.GetPlayerInformation(Index.ToPlayerIndex()).Destroyed += 1;
 					}
@@ -401,7 +401,7 @@ namespace MeanMachines.Objects.Player
             for (int i = 0; i < 4; i++)
             {
                 PlayerPart armor = new PlayerPart(Battle, HelpFunctions.GetPosition(Position, Angle - MathHelper.PiOver2, 25 - i * 16), this);
-                armor.Sprite = SpriteLibrary.Get("Player/Armor" + (int)GameEngine.GetPlayer(Index).RobotIndex);
+                armor.Sprite = SpriteLibrary.Get("Player/Armor" + (int)GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex);
 				armor.Angle = Angle;
                 armor.DepthValue = DepthValue - 15 - i;
                 armor.Health = 3;
