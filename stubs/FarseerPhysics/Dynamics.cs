@@ -324,11 +324,12 @@ namespace FarseerPhysics.Dynamics
 
         private static long PairKey(int a, int b) { return a < b ? ((long)a << 32) | (uint)b : ((long)b << 32) | (uint)a; }
 
+        // Bodies joined by a joint in the world (enabled or not) with CollideConnected false do not collide.
         private HashSet<long> NonCollidingJointPairs()
         {
             var set = new HashSet<long>();
             foreach (Joint j in joints)
-                if (j.Enabled && !j.CollideConnected) set.Add(PairKey(j.A.Id, j.B.Id));
+                if (!j.CollideConnected) set.Add(PairKey(j.A.Id, j.B.Id));
             return set;
         }
 
@@ -345,7 +346,7 @@ namespace FarseerPhysics.Dynamics
 
         public void Step(float dt)
         {
-            if (dt <= 0) return;
+            if (!(dt > 0) || float.IsInfinity(dt)) return;
             stamp++;
 
             // 1. Find touching fixture pairs; remember which are new.
@@ -427,6 +428,7 @@ namespace FarseerPhysics.Dynamics
                     solving.Add(c);
                 }
             }
+            foreach (Contact c in solving) c.WarmStart();
             var activeJoints = new List<Joint>();
             foreach (Joint j in joints.ToArray())
             {
@@ -544,7 +546,7 @@ namespace FarseerPhysics.Dynamics.Contacts
     /// <summary>A touching pair of fixtures, kept while they touch.</summary>
     public class Contact
     {
-        private const float Slop = 0.005f, Baumgarte = 0.3f, MaxCorrection = 0.2f, BounceThreshold = 0.5f;
+        private const float MatchDistance = 0.05f, Slop = 0.005f, Baumgarte = 0.3f, MaxCorrection = 0.2f, BounceThreshold = 0.5f;
         internal readonly Fixture FixtureA, FixtureB;
         internal bool Enabled = true;
         internal int Stamp;
@@ -554,7 +556,7 @@ namespace FarseerPhysics.Dynamics.Contacts
 
         private struct Point
         {
-            public int Id;
+            public Vector2 Local;                   // position in body A coordinates, to match points between steps
             public float Normal, Tangent, Pseudo;   // accumulated impulses
             public Vector2 RA, RB;
             public float NormalMass, TangentMass, Bounce, Bias;
@@ -566,21 +568,26 @@ namespace FarseerPhysics.Dynamics.Contacts
             FixtureB = b;
         }
 
+        // Carries accumulated impulses over to the new points nearest to last step's (in body A coordinates).
         internal void Update(ref Manifold manifold, int stamp)
         {
             Stamp = stamp;
-            var old = points;
-            int oldCount = m.Count;
+            Body a = FixtureA.Body;
             var fresh = new Point[2];
             for (int i = 0; i < manifold.Count; i++)
             {
-                fresh[i].Id = i == 0 ? manifold.Id0 : manifold.Id1;
-                for (int k = 0; k < oldCount; k++)
-                    if (old[k].Id == fresh[i].Id)
+                fresh[i].Local = a.GetLocalPoint(i == 0 ? manifold.P0 : manifold.P1);
+                float best = MatchDistance * MatchDistance;
+                for (int k = 0; k < m.Count; k++)
+                {
+                    float d = Vector2.DistanceSquared(points[k].Local, fresh[i].Local);
+                    if (d < best && Vector2.Dot(manifold.Normal, m.Normal) > 0.9f)
                     {
-                        fresh[i].Normal = old[k].Normal;
-                        fresh[i].Tangent = old[k].Tangent;
+                        best = d;
+                        fresh[i].Normal = points[k].Normal;
+                        fresh[i].Tangent = points[k].Tangent;
                     }
+                }
             }
             m = manifold;
             points[0] = fresh[0];
@@ -610,8 +617,15 @@ namespace FarseerPhysics.Dynamics.Contacts
                 p.Bounce = vn < -BounceThreshold ? -restitution * vn : 0;
                 p.Bias = Baumgarte / dt * MathHelper.Clamp(pen - Slop, 0, MaxCorrection);
                 p.Pseudo = 0;
-                Apply(a, b, p.RA, p.RB, p.Normal * n + p.Tangent * t);
             }
+        }
+
+        // Applies last step's impulses; called after every contact has measured its approach speed.
+        internal void WarmStart()
+        {
+            Vector2 n = m.Normal, t = new Vector2(n.Y, -n.X);
+            for (int i = 0; i < m.Count; i++)
+                Apply(FixtureA.Body, FixtureB.Body, points[i].RA, points[i].RB, points[i].Normal * n + points[i].Tangent * t);
         }
 
         private static Vector2 RelativeVelocity(Body a, Body b, Vector2 ra, Vector2 rb)

@@ -96,33 +96,76 @@ namespace FarseerPhysics.Dynamics.Joints
         internal float RelativeAngle { get { return B.angle - A.angle - ReferenceAngle; } }
     }
 
-    /// <summary>Keeps two bodies at their relative position and angle.</summary>
+    /// <summary>Keeps two bodies at their relative position and angle (point and angle solved together).</summary>
     public class WeldJoint : Joint
     {
-        private float angularImpulse;
+        private Vector3 impulse;
 
         internal WeldJoint(Body a, Body b, Vector2 worldAnchor) : base(a, b, worldAnchor) { }
 
-        internal override void ResetImpulses() { base.ResetImpulses(); angularImpulse = 0; }
+        internal override void ResetImpulses() { impulse = Vector3.Zero; }
 
         internal override void Prepare(float dt)
         {
-            TurnImpulse(angularImpulse, false);
-            base.Prepare(dt);
+            Anchors(out Vector2 ra, out Vector2 rb);
+            Apply(impulse, ra, rb, false);
         }
 
         internal override void SolveVelocity()
         {
-            float impulse = -AngularMass * (B.w - A.w);
-            angularImpulse += impulse;
-            TurnImpulse(impulse, false);
-            base.SolveVelocity();
+            Anchors(out Vector2 ra, out Vector2 rb);
+            Vector2 cdot = B.v + Geometry.Cross(B.w, rb) - A.v - Geometry.Cross(A.w, ra);
+            Vector3 step = -Solve(ra, rb, new Vector3(cdot, B.w - A.w));
+            impulse += step;
+            Apply(step, ra, rb, false);
         }
 
         internal override void SolvePosition()
         {
-            TurnImpulse(-AngularMass * RelativeAngle, true);
-            base.SolvePosition();
+            Anchors(out Vector2 ra, out Vector2 rb);
+            Vector2 error = B.center + rb - A.center - ra;
+            Apply(-Solve(ra, rb, new Vector3(error, RelativeAngle)), ra, rb, true);
+        }
+
+        private void Anchors(out Vector2 ra, out Vector2 rb)
+        {
+            ra = Geometry.Rotate(A.angle, LocalA - A.localCenter);
+            rb = Geometry.Rotate(B.angle, LocalB - B.localCenter);
+        }
+
+        // Solves K x = rhs for the 3x3 mass matrix of (point x, point y, angle).
+        private Vector3 Solve(Vector2 ra, Vector2 rb, Vector3 rhs)
+        {
+            float mA = A.invMass, mB = B.invMass, iA = A.invI, iB = B.invI;
+            float k11 = mA + mB + iA * ra.Y * ra.Y + iB * rb.Y * rb.Y, k12 = -iA * ra.X * ra.Y - iB * rb.X * rb.Y, k13 = -iA * ra.Y - iB * rb.Y;
+            float k22 = mA + mB + iA * ra.X * ra.X + iB * rb.X * rb.X, k23 = iA * ra.X + iB * rb.X, k33 = iA + iB;
+            if (k33 <= 0)
+            {
+                float d2 = k11 * k22 - k12 * k12;
+                if (Math.Abs(d2) < 1e-12f) return Vector3.Zero;
+                return new Vector3((k22 * rhs.X - k12 * rhs.Y) / d2, (k11 * rhs.Y - k12 * rhs.X) / d2, 0);
+            }
+            float c11 = k22 * k33 - k23 * k23, c12 = k13 * k23 - k12 * k33, c13 = k12 * k23 - k13 * k22;
+            float det = k11 * c11 + k12 * c12 + k13 * c13;
+            if (Math.Abs(det) < 1e-12f) return Vector3.Zero;
+            float c22 = k11 * k33 - k13 * k13, c23 = k12 * k13 - k11 * k23, c33 = k11 * k22 - k12 * k12;
+            return new Vector3(c11 * rhs.X + c12 * rhs.Y + c13 * rhs.Z, c12 * rhs.X + c22 * rhs.Y + c23 * rhs.Z, c13 * rhs.X + c23 * rhs.Y + c33 * rhs.Z) / det;
+        }
+
+        private void Apply(Vector3 p, Vector2 ra, Vector2 rb, bool position)
+        {
+            Vector2 lin = new Vector2(p.X, p.Y);
+            float turnA = A.invI * (Geometry.Cross(ra, lin) + p.Z), turnB = B.invI * (Geometry.Cross(rb, lin) + p.Z);
+            if (position)
+            {
+                A.center -= A.invMass * lin; A.angle -= turnA;
+                B.center += B.invMass * lin; B.angle += turnB;
+            }
+            else
+            {
+                A.v -= A.invMass * lin; A.w -= turnA;
+                B.v += B.invMass * lin; B.w += turnB;
+            }
         }
     }
 

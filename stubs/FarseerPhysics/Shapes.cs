@@ -176,7 +176,7 @@ namespace FarseerPhysics.Collision.Shapes
             if (sepA > Skin) return;
             float sepB = MaxSeparation(b, a, out int edgeB);
             if (sepB > Skin) return;
-            bool flip = sepB > sepA + 0.0005f;
+            bool flip = sepB > sepA + 0.002f;
             Fixture rf = flip ? b : a, inc = flip ? a : b;
             int e = flip ? edgeB : edgeA;
             Vector2 n = rf.WN[e], v1 = rf.WV[e], v2 = rf.WV[(e + 1) % rf.WV.Length];
@@ -189,26 +189,25 @@ namespace FarseerPhysics.Collision.Shapes
             }
             int i2 = (i1 + 1) % inc.WV.Length;
             Vector2 p1 = inc.WV[i1], p2 = inc.WV[i2];
-            int id1 = i1, id2 = i2;
             Vector2 t = v2 - v1;
             if (t.LengthSquared() < 1e-12f) return;
             t.Normalize();
-            if (!Clip(ref p1, ref p2, ref id1, ref id2, -t, -Vector2.Dot(t, v1))) return;
-            if (!Clip(ref p1, ref p2, ref id1, ref id2, t, Vector2.Dot(t, v2))) return;
+            if (!Clip(ref p1, ref p2, -t, -Vector2.Dot(t, v1))) return;
+            if (!Clip(ref p1, ref p2, t, Vector2.Dot(t, v2))) return;
             m.Normal = flip ? -n : n;
             int baseId = (flip ? 1 : 0) | (e << 1);
             float s1 = Vector2.Dot(n, p1 - v1), s2 = Vector2.Dot(n, p2 - v1);
-            if (s1 <= Skin) m.Add(p1 - n * (s1 * 0.5f), -s1, baseId | (id1 << 12));
-            if (s2 <= Skin) m.Add(p2 - n * (s2 * 0.5f), -s2, baseId | (id2 << 12));
+            if (s1 <= Skin) m.Add(p1 - n * (s1 * 0.5f), -s1, baseId | (i1 << 12));
+            if (s2 <= Skin) m.Add(p2 - n * (s2 * 0.5f), -s2, baseId | (i2 << 12));
         }
 
         // Keeps the part of segment p1-p2 with dot(normal, p) <= offset.
-        private static bool Clip(ref Vector2 p1, ref Vector2 p2, ref int id1, ref int id2, Vector2 normal, float offset)
+        private static bool Clip(ref Vector2 p1, ref Vector2 p2, Vector2 normal, float offset)
         {
             float d1 = Vector2.Dot(normal, p1) - offset, d2 = Vector2.Dot(normal, p2) - offset;
             if (d1 > 0 && d2 > 0) return false;
-            if (d1 > 0) { p1 = p1 + (p2 - p1) * (d1 / (d1 - d2)); id1 |= 0x800; }
-            else if (d2 > 0) { p2 = p1 + (p2 - p1) * (d1 / (d1 - d2)); id2 |= 0x800; }
+            if (d1 > 0) p1 = p1 + (p2 - p1) * (d1 / (d1 - d2));
+            else if (d2 > 0) p2 = p1 + (p2 - p1) * (d1 / (d1 - d2));
             return true;
         }
 

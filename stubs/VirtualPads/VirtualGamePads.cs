@@ -12,23 +12,26 @@
 // and made current with SDL_JoystickUpdate. Real pads present at start come first: the virtual
 // pads then take the next free GamePad slots.
 //
-// Key map (XNA Keys; xdotool key names in brackets where they differ). Directions are
-// listed up/left/down/right. Left stick, right stick and d-pad are digital (full deflection,
-// diagonals on the unit circle); the triggers are fully pulled while their key is held.
+// Key map (MonoGame Keys; the xdotool key name in brackets where it differs). Directions
+// are listed up, left, down, right. Sticks are digital (full deflection, diagonals on the unit
+// circle); a trigger is fully pulled while its key is held.
 //
-//            | Player 1         | Player 2                   | Player 3       | Player 4
-//  ----------+------------------+----------------------------+----------------+------------------------------
-//  L stick   | W A S D          | Up Left Down Right         | 1 2 3 4        | [ ; ' ]  [bracketleft semicolon apostrophe bracketright]
-//  R stick   | I J K L          | NumPad 8 4 5 6 [KP_Up KP_Left KP_Begin KP_Right] | 5 6 7 8 | M , . /  [m comma period slash]
-//  D-pad     | T F G H          | Home Delete End PageDown [Home Delete End Next] | 9 0 - = [9 0 minus equal] | R C V N
-//  A B X Y   | Space B X Y      | NumPad 0 3 1 2 [KP_Insert KP_Next KP_End KP_Down] | F1 F2 F3 F4 | Z P \ `  [z p backslash grave]
-//  LB RB     | Q U              | Insert PageUp [Insert Prior] | F5 F6        | F11 F12
-//  LT RT     | E O              | NumPad 7 9 [KP_Home KP_Prior] | F7 F8       | NumPad / * [KP_Divide KP_Multiply]
-//  Start Back| Enter Backspace [Return BackSpace] | NumPad + - [KP_Add KP_Subtract] | F9 F10 | Tab Escape
+//              Player 1          Player 2                      Player 3        Player 4
+//  L stick     W A S D           Up Left Down Right            1 2 3 4         [ ; ' ]
+//  R stick     I J K L           NumPad 8 4 5 6                5 6 7 8         M , . /
+//  D-pad       T F G H           Home Delete End PageDown      9 0 - =         R C V N
+//  A B X Y     Space B X Y       NumPad 0 3 1 2                F1 F2 F3 F4     Z P \ `
+//  LB RB       Q U               Insert PageUp                 F5 F6           F11 F12
+//  LT RT       E O               NumPad 7 9                    F7 F8           NumPad / *
+//  Start Back  Enter Backspace   NumPad + -                    F9 F10          Tab Escape
 //
-// (MonoGame reports the numpad Enter key as Keys.Enter too, so it acts as Player 1's Start.
-// The numpad works with Num Lock on or off. Stick clicks and the Guide button (BigButton)
-// have no key; tests set them with Set().)
+// xdotool names: Enter [Return], Backspace [BackSpace], Space [space], PageUp [Prior],
+// PageDown [Next], NumPad n [KP_n], NumPad + - / * [KP_Add KP_Subtract KP_Divide KP_Multiply],
+// - = [minus equal], [ ] ; ' [bracketleft bracketright semicolon apostrophe], , . / [comma
+// period slash], \ ` [backslash grave], letters lower case.
+// The numpad works with Num Lock on or off. MonoGame reports the numpad Enter as Keys.Enter,
+// so it is Player 1's Start too. Stick clicks and the Guide button (BigButton) have no key:
+// tests set them with Set(). The table is VirtualGamePads.KeyMap in code.
 //
 // For tests: VirtualGamePads.Attach(game) right after constructing the game (SDL is started in
 // the Game constructor) and before the first Run()/RunOneFrame(); with RunOneFrame the pads are
@@ -386,21 +389,26 @@ namespace VirtualPads
             return (short)Math.Round(value < 0f ? value * 32768f : value * 32767f);
         }
 
-        // Trigger axes: 0 released .. 32767 fully pulled.
+        // Trigger axes use the whole axis range: -32768 released .. 32767 fully pulled (SDL's
+        // mapping for a virtual game controller turns that into 0..32767).
         private static short TriggerAxis(float value)
         {
-            return (short)Math.Round(MathHelper.Clamp(value, 0f, 1f) * 32767f);
+            return (short)Math.Round(-32768f + MathHelper.Clamp(value, 0f, 1f) * 65535f);
         }
 
         /// <summary>
-        /// Processes the SDL events waiting, exactly as Game.Run() does before every frame
-        /// (keyboard, pads added and removed, window focus). Only for tests that step the game
-        /// with RunOneFrame(), which pumps no events after its first call.
+        /// Only for tests that step the game with RunOneFrame(), which neither shows the window
+        /// nor pumps SDL events after its first call: shows the window (as Run() does, so that
+        /// it can take the keyboard focus) and processes the SDL events waiting exactly as Run()
+        /// does before every frame (keyboard, pads added and removed, window focus).
         /// </summary>
         public static void PumpEvents(Game game)
         {
             if (game == null)
                 throw new ArgumentNullException(nameof(game));
+            Sdl.Load();
+            if (game.Window != null && game.Window.Handle != IntPtr.Zero)
+                Sdl.ShowWindow(game.Window.Handle);
             var platformField = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             object platform = platformField?.GetValue(game);
             if (platform == null)
@@ -451,6 +459,7 @@ namespace VirtualPads
             public static delegate* unmanaged[Cdecl]<IntPtr, int, short, int> JoystickSetVirtualAxis;
             public static delegate* unmanaged[Cdecl]<IntPtr, int, byte, int> JoystickSetVirtualButton;
             public static delegate* unmanaged[Cdecl]<void> JoystickUpdate;
+            public static delegate* unmanaged[Cdecl]<IntPtr, void> ShowWindow;
             private static delegate* unmanaged[Cdecl]<IntPtr> GetError;
 
             public static void Load()
@@ -475,6 +484,7 @@ namespace VirtualPads
                 JoystickSetVirtualAxis = (delegate* unmanaged[Cdecl]<IntPtr, int, short, int>)NativeLibrary.GetExport(handle, "SDL_JoystickSetVirtualAxis");
                 JoystickSetVirtualButton = (delegate* unmanaged[Cdecl]<IntPtr, int, byte, int>)NativeLibrary.GetExport(handle, "SDL_JoystickSetVirtualButton");
                 JoystickUpdate = (delegate* unmanaged[Cdecl]<void>)NativeLibrary.GetExport(handle, "SDL_JoystickUpdate");
+                ShowWindow = (delegate* unmanaged[Cdecl]<IntPtr, void>)NativeLibrary.GetExport(handle, "SDL_ShowWindow");
                 GetError = (delegate* unmanaged[Cdecl]<IntPtr>)NativeLibrary.GetExport(handle, "SDL_GetError");
                 library = handle;
             }

@@ -1,3 +1,5 @@
+using VirtualPads;
+
 namespace MeanMachines {
     /// <summary>
     /// Entry point of the game.
@@ -5,6 +7,8 @@ namespace MeanMachines {
     internal static class Program {
         private static void Main(string[] args) {
             using (GameEngine engine = new GameEngine()) {
+                if (VirtualGamePads.Requested(args))
+                    VirtualGamePads.Attach(engine);
                 engine.Run();
             }
         }
