@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -107,7 +106,7 @@ namespace TALBETRA
         }
         public static string AddLineBreaks(string text, SpriteFont font, int width, float scale)
         {
-            StringBuilder result = new StringBuilder();
+            List<string> lines = new List<string>();
             foreach (string paragraph in text.Split('\n'))
             {
                 string line = "";
@@ -115,15 +114,15 @@ namespace TALBETRA
                 {
                     if (line.Length > 0 && font.MeasureString(line + " " + word).X * scale > width)
                     {
-                        result.Append(line).Append('\n');
+                        lines.Add(line);
                         line = word;
                     }
                     else
                         line = line.Length > 0 ? line + " " + word : word;
                 }
-                result.Append(line).Append('\n');
+                lines.Add(line);
             }
-            return result.ToString(0, result.Length - 1);
+            return string.Join(Environment.NewLine, lines);
         }
     }
 }
