@@ -117,13 +117,18 @@ FRAMES = {"Menu/MainButtons": (2, 4), "Menu/MapButtons": (2, 4), "Menu/MapTypeBu
           "Player/Plates": (5, 1), "Player/ChargeGlow": (2, 1), "Player/ThrusterFlame": (6, 1),
           "Player/FuelMeter": (3, 1), "Bullets/Explosion": (23, 1), "Environment/Ground": (1, 4),
           "PowerUps/SheepDead": (5, 1)}
-# Transparent parts (margin at each side of a frame, rows at the top), where the code reads the art's shape:
+# Transparent rectangles (frame, x0, y0, x1, y1 in the frame's own pixels) where the code reads the art's shape:
 # LavaBottom is opaque from the lava's surface down (Lava.GroundHeight, Position.Y + 120; Battle.Update sinks what lies
-# below its top); a rocket's body is narrower than its frame (its traced shape gives its mass, and it must outfly the lava)
-CLEAR = {"Environment/LavaBottom": (0, 120), "Player/Rocket": (45, 0)}
-# Strips whose frames are drawn on one spot as pieces of one robot: frame i is opaque in the i-th horizontal band only
-# (as pieces, not each the robot's whole outline: their shapes give the robot's mass, which its thruster must lift)
-BANDS = ["Player/Plates", "Player/Body"]
+# below its top). The rocket's body is narrower than its frame and each Plates and Body frame is one band of the robot:
+# their shapes give the masses, and the rocket must outfly the lava, the thruster lift the robot. The HUD's fuel bars
+# (frames 0, 1) are a stripe, and its panels leave a window where the item boxes behind them show.
+PANEL = (20, 35, 125, 100)
+CLEAR = {"Environment/LavaBottom": [(0, 0, 0, 1200, 120)],
+         "Player/Rocket": [(f, x, 0, x + 45, 250) for f in (0, 1) for x in (0, 105)],
+         "Player/Plates": [(f, 0, y, 62, y + 14) for f in range(5) for y in range(0, 70, 14) if y != 14 * f],
+         "Player/Body": [(f, 0, (70 * y) // 3, 62, (70 * y + 70) // 3) for f in range(3) for y in range(3) if y != f],
+         "Interface/HUD": [(0, 0, 0, 250, 20), (0, 0, 32, 250, 100), (1, 0, 0, 250, 20), (1, 0, 32, 250, 100), (2,) + PANEL],
+         "Interface/HUDNoEnergy": [(0,) + PANEL]}
 # <path><i><R><G><B>: GameEngine.GetColors() (5) and the Achievement colours (3)
 VARIANTS = {"5": [(255, 0, 0), (0, 255, 0), (0, 153, 255), (255, 255, 0), (255, 255, 255)],
             "3": [(255, 255, 128), (128, 255, 255), (255, 128, 128)]}
@@ -181,7 +186,7 @@ def put(rel, data):
         f.write(data)
 
 
-def png(w, h, cols, rows, fill, clear=(0, 0), bands=False):
+def png(w, h, cols, rows, fill, clear=()):
     """Opaque RGBA image: every frame filled with `fill` (a bit darker per frame) inside a darker border."""
     fw, fh = w // cols, h // rows
     b = 2 if min(fw, fh) >= 16 else 1
@@ -193,14 +198,10 @@ def png(w, h, cols, rows, fill, clear=(0, 0), bands=False):
                          + edge * b for c in range(cols))
         border_line, inner_line = b"\0" + edge * w, b"\0" + inner
         lines += [border_line] * b + [inner_line] * (fh - 2 * b) + [border_line] * b
-    side, top = clear
-    none = b"\0" * 4 * side
-    lines = [l[:1] + b"".join(none + l[1 + 4 * (c * fw + side):1 + 4 * ((c + 1) * fw - side)] + none for c in range(cols))
-             for l in lines[top:]]
-    lines[:0] = [b"\0" * (1 + 4 * w)] * top
-    if bands:
-        lines = [l[:1] + b"".join(l[1 + 4 * c * fw:1 + 4 * (c + 1) * fw] if c * h // cols <= y < (c + 1) * h // cols
-                                  else b"\0" * 4 * fw for c in range(cols)) for y, l in enumerate(lines)]
+    for f, x0, y0, x1, y1 in clear:
+        x, y = 1 + 4 * (f % cols * fw + x0), f // cols * fh
+        for i in range(y + y0, y + y1):
+            lines[i] = lines[i][:x] + b"\0" * 4 * (x1 - x0) + lines[i][x + 4 * (x1 - x0):]
     chunk = lambda t, d: struct.pack(">I", len(d)) + t + d + struct.pack(">I", zlib.crc32(t + d))
     return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", w, h, 8, 6, 0, 0, 0))
             + chunk(b"IDAT", zlib.compress(b"".join(lines), 9)) + chunk(b"IEND", b""))
@@ -220,10 +221,10 @@ for line in SPRITES.split("\n"):
     cols, rows = FRAMES.get(name, (1, 1))
     assert w % cols == 0 and h % rows == 0 and w <= 2048, name
     base = colour(name)
-    put("Sprites/%s.png" % name, png(w, h, cols, rows, base, CLEAR.get(name, (0, 0)), name in BANDS))
+    put("Sprites/%s.png" % name, png(w, h, cols, rows, base, CLEAR.get(name, ())))
     for i, c in enumerate(VARIANTS[variants[0]] if variants else []):
         tint = [(3 * a + b) // 4 for a, b in zip(c, base)]
-        put("Sprites/%s%d%d%d%d.png" % (name, i, *c), png(w, h, cols, rows, tint, CLEAR.get(name, (0, 0)), name in BANDS))
+        put("Sprites/%s%d%d%d%d.png" % (name, i, *c), png(w, h, cols, rows, tint, CLEAR.get(name, ())))
 
 for line in FONTS.split("\n"):
     name, size, *bold = line.split()

@@ -12,14 +12,23 @@ using Xunit;
 namespace MeanMachines.Tests
 {
     /// <summary>Matches started as the menu starts them (settings, joined players, GotoBattle) and played on the pads.</summary>
-    public class MatchTests
+    public class MatchTests : System.IDisposable
     {
+        /// <summary>Leaves the match as the game does, its players still joined (Battle's clean-up reads them).</summary>
+        public void Dispose()
+        {
+            TestGame.Do(() =>
+            {
+                VirtualGamePads.ReleaseAll();
+                if (TestGame.Scene is Battle)
+                    TestGame.Engine.GotoMenu();
+            });
+        }
+
         static Battle Start(GameTypes type, EndConditions end, int timeOrStock, int players, MapTypes mapType = MapTypes.Empty,
             Maps map = Maps.Floor, ItemRates itemRate = ItemRates.None, FuelLevels fuel = FuelLevels.Normal, bool shield = true)
         {
             GameEngine engine = TestGame.Engine;
-            if (TestGame.Scene is Battle)
-                engine.GotoMenu(); // leaves the match as the game does, its players still joined
             TestGame.Menu();
             engine.Settings.GameType = type;
             engine.Settings.EndCondition = end;
