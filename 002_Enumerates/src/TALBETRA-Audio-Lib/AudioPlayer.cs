@@ -203,7 +203,8 @@ namespace TALBETRA
             foreach (FileInfo file in musicDirectory.GetFiles("*.xnb"))
             {
                 string fileName = file.Name.Replace(".xnb", "");
-                songs[fileName] = engine.Content.Load<Song>("Audio/Music/" + fileName);
+                lock (engine.Content)
+                    songs[fileName] = engine.Content.Load<Song>("Audio/Music/" + fileName);
             }
             IsFinishedLoading = true;
         }

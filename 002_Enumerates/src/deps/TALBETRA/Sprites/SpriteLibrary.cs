@@ -48,7 +48,7 @@ namespace TALBETRA {
         private Thread[] loaderThreads = new Thread[WORKERS];
         private AutoResetEvent[] workFinishedEvents = new AutoResetEvent[WORKERS];
         public const int ALPHA_THRESHOLD = 124;
-        private readonly object syncLock = new object();
+        private readonly object syncLock;
         private int[] affrinityIds = new int[] {1, 3, 4, 5 };
         private int nextToCheck = 0, finishedThreads = 0;
         private Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
@@ -58,6 +58,8 @@ namespace TALBETRA {
         //Creates a sprite library. Sorry, no templating =(
         public SpriteLibrary(Game engine) {
             this.engine = engine;
+            //The content manager is shared with the audio player's loading thread
+            syncLock = engine.Content;
         }
 
         #region LoadStuff
