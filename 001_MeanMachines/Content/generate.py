@@ -46,14 +46,14 @@ Interface/GoalPointerSmall 80x40
 Player/Rocket 300x250 5
 Player/Head 50x40 5
 Player/Eye 32x26 5
-Player/Body 186x70 5
-Player/Plates 310x70 5
-Player/Armor 100x60 5
+Player/Body 186x58 5
+Player/Plates 310x58 5
+Player/Armor 52x48 5
 Player/Weapon 80x48 5
 Player/MissileLauncher 80x48 5
 Player/MineLayer 80x48 5
 Player/ChargeGlow 128x64 5
-Player/Core 40x50
+Player/Core 20x25
 Player/Glow 100x100 5
 Player/Thruster 50x40 5
 Player/ThrusterFlame 120x40

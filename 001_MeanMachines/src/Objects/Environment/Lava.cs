@@ -31,7 +31,7 @@ namespace MeanMachines.Objects.Environment
             Sprite = SpriteLibrary.Get("Environment/Lava");
             DepthValue = 500;
 
-            Overlay = new SpriteObject<Inputs>(Scene, Position);
+            Overlay = new SpriteObject<Inputs>(Scene, new Vector2(Position.X, GroundHeight));
             Overlay.Sprite = SpriteLibrary.Get("Environment/LavaBottom");
             Overlay.DepthValue = -500;
             Attach(Overlay);
