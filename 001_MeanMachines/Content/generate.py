@@ -46,14 +46,14 @@ Interface/GoalPointerSmall 80x40
 Player/Rocket 300x250 5
 Player/Head 50x40 5
 Player/Eye 32x26 5
-Player/Body 186x58 5
-Player/Plates 310x58 5
+Player/Body 186x70 5
+Player/Plates 310x70 5
 Player/Armor 52x48 5
 Player/Weapon 80x48 5
 Player/MissileLauncher 80x48 5
 Player/MineLayer 80x48 5
 Player/ChargeGlow 128x64 5
-Player/Core 20x25
+Player/Core 40x50
 Player/Glow 100x100 5
 Player/Thruster 50x40 5
 Player/ThrusterFlame 120x40
@@ -118,13 +118,11 @@ FRAMES = {"Menu/MainButtons": (2, 4), "Menu/MapButtons": (2, 4), "Menu/MapTypeBu
           "Player/FuelMeter": (3, 1), "Bullets/Explosion": (23, 1), "Environment/Ground": (1, 4),
           "PowerUps/SheepDead": (5, 1)}
 # Transparent rectangles (frame, x0, y0, x1, y1 in the frame's own pixels) where the code reads the art's shape:
-# LavaBottom is opaque from the lava's surface down (Lava.GroundHeight, Position.Y + 120; Battle.Update sinks what lies
-# below its top). The rocket's body is narrower than its frame and each Plates and Body frame is one band of the robot:
+# The rocket's body is narrower than its frame and each Plates and Body frame is one band of the robot:
 # their shapes give the masses, and the rocket must outfly the lava, the thruster lift the robot. The HUD's fuel bars
 # (frames 0, 1) are a stripe, and its panels leave a window where the item boxes behind them show.
 PANEL = (20, 35, 125, 100)
-CLEAR = {"Environment/LavaBottom": [(0, 0, 0, 1200, 120)],
-         "Player/Rocket": [(f, x, 0, x + 45, 250) for f in (0, 1) for x in (0, 105)],
+CLEAR = {"Player/Rocket": [(f, x, 0, x + 45, 250) for f in (0, 1) for x in (0, 105)],
          "Player/Plates": [(f, 0, y, 62, y + 14) for f in range(5) for y in range(0, 70, 14) if y != 14 * f],
          "Player/Body": [(f, 0, (70 * y) // 3, 62, (70 * y + 70) // 3) for f in range(3) for y in range(3) if y != f],
          "Interface/HUD": [(0, 0, 0, 250, 20), (0, 0, 32, 250, 100), (1, 0, 0, 250, 20), (1, 0, 32, 250, 100), (2,) + PANEL],

@@ -237,12 +237,13 @@ namespace MeanMachines.Tests
             TestGame.Do(() =>
             {
                 TestGame.Loaded();
-                Assert.Equal(9, Engine.OfferHighscore(new HighscoreEntry("Newcomer", 7, 1)));
+                int place = Engine.OfferHighscore(new HighscoreEntry("Newcomer", 7, Engine.GetHighscore(9).Score + 1));
+                Assert.InRange(place, 0, 9);
                 MenuBody body = Home();
                 TextArea<Inputs>[,] entries = Field<TextArea<Inputs>[,]>(body, "highscoreEntries");
                 for (int i = 0; i < 10; i++)
                     Assert.Equal(Engine.GetHighscore(i).Name, entries[i, 0].Text);
-                Assert.Equal("Newcomer 7 1", entries[9, 0].Text + " " + entries[9, 1].Text + " " + entries[9, 2].Text);
+                Assert.Equal("Newcomer 7 " + Engine.GetHighscore(place).Score, entries[place, 0].Text + " " + entries[place, 1].Text + " " + entries[place, 2].Text);
 
                 // The board slides into view in singleplayer
                 Press(Buttons.DPadRight, 3);

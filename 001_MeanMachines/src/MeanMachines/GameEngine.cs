@@ -595,7 +595,7 @@ namespace MeanMachines
 				});
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/Lava", OriginStartX = OriginStarts.Start, OriginStartY = OriginStarts.Start });
-			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/LavaBottom", OriginStartX = OriginStarts.Start, OriginStartY = OriginStarts.Zero });
+			SpriteLibrary.LoadSprite(new SpriteLoadingInformation { SpritePath = "Environment/LavaBottom", OriginStartX = OriginStarts.Start, OriginStartY = OriginStarts.Start });
 			
 			SpriteLibrary.LoadSprite(new SpriteLoadingInformation
 				{
