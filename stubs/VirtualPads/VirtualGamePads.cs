@@ -31,12 +31,12 @@
 // period slash], \ ` [backslash grave], letters lower case.
 // The numpad works with Num Lock on or off. MonoGame reports the numpad Enter as Keys.Enter,
 // so it is Player 1's Start too. Stick clicks and the Guide button (BigButton) have no key:
-// tests set them with Set(). The table is VirtualGamePads.KeyMap in code.
+// tests set them with Set().
 //
 // For tests: VirtualGamePads.Attach(game) right after constructing the game (SDL is started in
 // the Game constructor) and before the first Run()/RunOneFrame(); with RunOneFrame the pads are
 // connected after the first call (its initialisation pumps SDL events once). Set/SetStick/
-// SetTrigger take effect at once and stay until changed or Release/ReleaseAll. RunOneFrame
+// SetTrigger take effect at once and stay until changed or ReleaseAll. RunOneFrame
 // pumps no other SDL events: a test that steps with it and needs keyboard events (or pads
 // attached later) calls VirtualGamePads.PumpEvents(game) before each RunOneFrame.
 
@@ -63,11 +63,6 @@ namespace VirtualPads
             Player = player;
             Input = input;
             Key = key;
-        }
-
-        public override string ToString()
-        {
-            return Player + " " + Input + " = " + Key;
         }
     }
 
@@ -102,12 +97,6 @@ namespace VirtualPads
         };
 
         private static readonly KeyBinding[] keyMap = BuildKeyMap();
-
-        /// <summary>The key map: every key that drives a virtual pad (22 per player).</summary>
-        public static IReadOnlyList<KeyBinding> KeyMap
-        {
-            get { return keyMap; }
-        }
 
         private static KeyBinding[] BuildKeyMap()
         {
@@ -158,16 +147,6 @@ namespace VirtualPads
             };
             for (int i = 0; i < inputs.Length; i++)
                 map.Add(new KeyBinding(player, inputs[i], keys[i]));
-        }
-
-        /// <summary>The key that gives <paramref name="input"/> (one of the map's inputs) to
-        /// <paramref name="player"/>, or Keys.None.</summary>
-        public static Keys KeyFor(PlayerIndex player, Buttons input)
-        {
-            foreach (var binding in keyMap)
-                if (binding.Player == player && binding.Input == input)
-                    return binding.Key;
-            return Keys.None;
         }
 
         /// <summary>True when the start arguments hold <see cref="StartOption"/>.</summary>
@@ -239,14 +218,6 @@ namespace VirtualPads
                 code[p].RightTrigger = value;
             else
                 code[p].LeftTrigger = value;
-            Apply(p);
-        }
-
-        /// <summary>Lets go of everything set from code for this player.</summary>
-        public static void Release(PlayerIndex player)
-        {
-            int p = Index(player);
-            code[p] = new CodeState();
             Apply(p);
         }
 
