@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Writes the placeholder content sources that Content.mgcb builds (see /work/shared/ASSETS.md):
-opaque PNG rectangles under Sprites/, silent WAV songs under Audio/Music/, .spritefont files under
+"""Writes the placeholder content sources that Content.mgcb builds (what GameEngine.LoadSprites, the fonts and the
+songs the code names load): opaque PNG rectangles under Sprites/, silent WAV songs under Audio/Music/, .spritefont files under
 Fonts/. Python standard library only. A file is rewritten only when its bytes change, so mgcb's
 incremental build stays incremental. Then checks that Content.mgcb builds exactly these files."""
 import io, os, re, struct, sys, wave, zlib
@@ -119,14 +119,18 @@ FRAMES = {"Menu/MainButtons": (2, 4), "Menu/MapButtons": (2, 4), "Menu/MapTypeBu
           "PowerUps/SheepDead": (5, 1)}
 # Transparent rectangles (frame, x0, y0, x1, y1 in the frame's own pixels) where the code reads the art's shape:
 # The rocket's body is narrower than its frame and each Plates and Body frame is one band of the robot:
-# their shapes give the masses, and the rocket must outfly the lava, the thruster lift the robot. The HUD's fuel bars
-# (frames 0, 1) are a stripe, and its panels leave a window where the item boxes behind them show.
+# their shapes give the masses, and the rocket must outfly the lava, the thruster lift the robot. The core is a smaller
+# centre, light enough for a robot to outclimb the singleplayer lava. The HUD's fuel bars (frames 0, 1) are a stripe,
+# and its panels leave a window where the item boxes behind them show. The robot box's frame 0 leaves a window on the
+# robot colour behind it.
 PANEL = (20, 35, 125, 100)
 CLEAR = {"Player/Rocket": [(f, x, 0, x + 45, 250) for f in (0, 1) for x in (0, 105)],
          "Player/Plates": [(f, 0, y, 62, y + 14) for f in range(5) for y in range(0, 70, 14) if y != 14 * f],
          "Player/Body": [(f, 0, (70 * y) // 3, 62, (70 * y + 70) // 3) for f in range(3) for y in range(3) if y != f],
          "Interface/HUD": [(0, 0, 0, 250, 20), (0, 0, 32, 250, 100), (1, 0, 0, 250, 20), (1, 0, 32, 250, 100), (2,) + PANEL],
-         "Interface/HUDNoEnergy": [(0,) + PANEL]}
+         "Interface/HUDNoEnergy": [(0,) + PANEL],
+         "Player/Core": [(0, 0, 0, 10, 50), (0, 30, 0, 40, 50), (0, 10, 0, 30, 12), (0, 10, 38, 30, 50)],
+         "Menu/ChangeRobotBox": [(0, 8, 8, 142, 80)]}
 # <path><i><R><G><B>: GameEngine.GetColors() (5) and the Achievement colours (3)
 VARIANTS = {"5": [(255, 0, 0), (0, 255, 0), (0, 153, 255), (255, 255, 0), (255, 255, 255)],
             "3": [(255, 255, 128), (128, 255, 255), (255, 128, 128)]}

@@ -189,6 +189,21 @@ namespace MeanMachines.Tests
             });
         }
 
+        [Fact]
+        public void SingleplayerRobotHoldingThrustOutclimbsTheLavaOnAFullTank()
+        {
+            TestGame.Do(() =>
+            {
+                Battle battle = Start(GameTypes.Race, EndConditions.Stock, 1, 1, MapTypes.Hazardous);
+                TestGame.StepUntil(() => Robot(battle, PlayerIndex.One) != null, 600, "the robot out of its rocket");
+                Core robot = Robot(battle, PlayerIndex.One);
+                float gap = battle.Lava.GroundHeight - robot.Position.Y;
+                VirtualGamePads.Set(PlayerIndex.One, Buttons.LeftThumbstickUp, true);
+                TestGame.Step((int)(1 / Balance.FUEL_DRAIN));
+                Assert.True(battle.Lava.GroundHeight - robot.Position.Y > gap + 100, "the robot gains height on the lava");
+            });
+        }
+
         static string Tower(Battle battle)
         {
             return string.Join(" ", battle.GetEntities<Solid>().Select(s => s.GetType().Name + s.Position));

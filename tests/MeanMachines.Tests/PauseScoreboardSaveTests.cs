@@ -99,7 +99,7 @@ namespace MeanMachines.Tests
                 PlayerInformation a = battle.GetPlayerInformation(PlayerIndex.One);
                 PlayerInformation b = battle.GetPlayerInformation(PlayerIndex.Two);
                 a.ProjectilesFired = b.ProjectilesFired = 10;
-                a.ProjectilesHit = b.ProjectilesHit = 5; // equal accuracy: nobody is Sniper
+                a.ProjectilesHit = b.ProjectilesHit = 3; // equal accuracy: nobody is Sniper
                 a.PartsWrecked[1] = 3;
                 a.Kills[1] = 1;
                 a.DamageDealt[1] = 20;
@@ -120,8 +120,9 @@ namespace MeanMachines.Tests
                 TestGame.Press(PlayerIndex.One, Buttons.Start);
                 Assert.All(board.Parts, p => Assert.Equal(12, p.CountIndex));
 
-                // hits 20, parts 30, kill 100, distance 400, goal 300, Rambo 300; hits 20, distance 200, goal 200, death -50, Hoarder 100
-                Assert.Equal(new[] { 1150, 470 }, board.Parts.Select(p => p.Score));
+                // hits 12, parts 30, kill 100, distance 400, goal 300, Rambo 300; hits 12, distance 200, goal 200, death -50, Hoarder 100
+                Assert.Equal(new[] { 1142, 462 }, board.Parts.Select(p => p.Score));
+                Assert.All(board.Parts, p => Assert.Equal(30, p.Accuracy));
                 Assert.Equal(new[] { false, false, true }, Achievements(board.Parts[0]));
                 Assert.Equal(new[] { false, true, false }, Achievements(board.Parts[1]));
                 Assert.Equal(new[] { 0, 1 }, board.Parts.Select(p => p.Rank));

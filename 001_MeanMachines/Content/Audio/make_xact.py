@@ -13,7 +13,7 @@ run time. Standard library only; the output is byte-for-byte reproducible
     python3 make_xact.py          write the three files
     python3 make_xact.py --check  exit 1 if the committed files differ from what it would write
 
-What the banks hold (see shared/ASSETS.md):
+What the banks hold (the cues the code plays):
   * categories Global, Default (every sound is in it; AudioPlayer sets its
     volume) and Music, none with an instance limit;
   * the global variable SpeedOfSound and the cue-instance variables Distance,

@@ -323,11 +323,11 @@ namespace MeanMachines.Objects
                     else IsFinishedCounting = true;
                     return;
                 case 8:
-                    if (accuracy < info.Accuracy * 100)
+                    if (accuracy < Math.Round(info.Accuracy * 100))
                     {
-                        if (accuracy < info.Accuracy * 100)
+                        if (accuracy < Math.Round(info.Accuracy * 100))
                         {
-                            accuracy += Math.Max(1, (int)((info.Accuracy * 100 - accuracy) * 0.15f));
+                            accuracy += Math.Max(1, (int)((Math.Round(info.Accuracy * 100) - accuracy) * 0.15f));
                         }
                     }
                     else IsFinishedCounting = true;
