@@ -129,7 +129,7 @@ CLEAR = {"Player/Rocket": [(f, x, 0, x + 45, 250) for f in (0, 1) for x in (0, 1
          "Player/Body": [(f, 0, (70 * y) // 3, 62, (70 * y + 70) // 3) for f in range(3) for y in range(3) if y != f],
          "Interface/HUD": [(0, 0, 0, 250, 20), (0, 0, 32, 250, 100), (1, 0, 0, 250, 20), (1, 0, 32, 250, 100), (2,) + PANEL],
          "Interface/HUDNoEnergy": [(0,) + PANEL],
-         "Player/Core": [(0, 0, 0, 10, 50), (0, 30, 0, 40, 50), (0, 10, 0, 30, 12), (0, 10, 38, 30, 50)],
+         "Player/Core": [(0, 0, 0, 12, 50), (0, 28, 0, 40, 50), (0, 12, 0, 28, 15), (0, 12, 35, 28, 50)],
          "Menu/ChangeRobotBox": [(0, 8, 8, 142, 80)]}
 # <path><i><R><G><B>: GameEngine.GetColors() (5) and the Achievement colours (3)
 VARIANTS = {"5": [(255, 0, 0), (0, 255, 0), (0, 153, 255), (255, 255, 0), (255, 255, 255)],

@@ -114,9 +114,9 @@ namespace MeanMachines.Tests
                 Assert.Equal(new Rectangle(0, 150, 225, 50), buttons.GetBoundingBox(6));
                 Assert.Equal(new Vector2(112, 25), buttons.GetOrigin(SpriteEffects.None));
 
-                // Player/Core 40x50, opaque in x 10-30, y 12-38: middle, end of that box; Turret 60x40 in colour 2: middle
+                // Player/Core 40x50, opaque in x 12-28, y 15-35: middle, end of that box; Turret 60x40 in colour 2: middle
                 // moved 10 left, mirrored when flipped
-                Assert.Equal(new Vector2(20, 38), library.Get("Player/Core").GetOrigin(SpriteEffects.None));
+                Assert.Equal(new Vector2(20, 35), library.Get("Player/Core").GetOrigin(SpriteEffects.None));
                 Sprite turret = library.Get("Environment/Turret2");
                 Assert.Equal(new Vector2(20, 20), turret.GetOrigin(SpriteEffects.None));
                 Assert.Equal(new Vector2(40, 20), turret.GetOrigin(SpriteEffects.FlipHorizontally));
