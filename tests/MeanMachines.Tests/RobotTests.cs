@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MeanMachines.Tests
 {
-    /// <summary>The robot's controls, weapons, death and pick-ups, and its climb in singleplayer, in the real Battle scene.</summary>
+    /// <summary>The robot's controls, weapons, death and pick-ups in the real Battle scene.</summary>
     public class RobotTests
     {
         // Frames without their Draw (drawing under Xvfb takes nearly all the time); each test draws its last frame.
