@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -113,13 +114,21 @@ namespace MeanMachines.Tests
                 Assert.Equal(new Rectangle(225, 50, 225, 50), buttons.GetSourceRectangle(3));
                 Assert.Equal(new Rectangle(0, 150, 225, 50), buttons.GetBoundingBox(6));
                 Assert.Equal(new Vector2(112, 25), buttons.GetOrigin(SpriteEffects.None));
+                Assert.Equal(new Vector2(112, 25), buttons.GetOrigin(SpriteEffects.FlipVertically));
 
                 // Player/Core 40x50, opaque in x 12-28, y 15-35: middle, end of that box; Turret 60x40 in colour 2: middle
                 // moved 10 left, mirrored when flipped
-                Assert.Equal(new Vector2(20, 35), library.Get("Player/Core").GetOrigin(SpriteEffects.None));
+                Sprite core = library.Get("Player/Core");
+                Assert.Equal(new Vector2(20, 35), core.GetOrigin(SpriteEffects.None));
+                Assert.True(core.ContainsPixel(20, 25, SpriteEffects.None) && !core.ContainsPixel(5, 25, SpriteEffects.None));
                 Sprite turret = library.Get("Environment/Turret2");
                 Assert.Equal(new Vector2(20, 20), turret.GetOrigin(SpriteEffects.None));
                 Assert.Equal(new Vector2(40, 20), turret.GetOrigin(SpriteEffects.FlipHorizontally));
+
+                // A path queued twice, in any case, is refused where it is queued, not on a loading thread
+                var queue = new SpriteLibrary(TestGame.Engine);
+                queue.LoadSprite("Menu/Body");
+                Assert.Throws<System.InvalidOperationException>(() => queue.LoadSprite("menu/body"));
             });
         }
 
@@ -187,6 +196,14 @@ namespace MeanMachines.Tests
                 Assert.Same(c, scene.Nearest(here, typeof(Tile<Inputs>)));
                 Tick(scene, 1);
                 Assert.Equal(new[] { a, c }, scene.Entities<Tile<Inputs>>());
+
+                // Objects removed, or cleaned up, before their first update are gone as well
+                scene.Remove(new Tile<Inputs>(scene, here));
+                var pending = new Tile<Inputs>(scene, here);
+                scene.CleanUp();
+                Assert.True(pending.IsDestroyed);
+                Assert.Empty(scene.Components);
+                Assert.Empty(scene.GetEntities(typeof(GameObject<Inputs>)));
             });
         }
 
@@ -245,6 +262,13 @@ namespace MeanMachines.Tests
                 Vector2 drawn = font.MeasureString(entry.Text) * scale;
                 Assert.InRange(drawn.X, 100, 103);
                 Assert.Equal(103 / 2f, (drawn / 2 - Field<Vector2>(entry, "offset") * scale).X, 3);
+
+                // No room (no width to clip in, the default zero Size to scale into): the first line, unscaled
+                var narrow = new TextArea<Inputs>(scene, Vector2.Zero) { Size = new Vector2(0, 10), OverflowAction = OverflowActions.Clip };
+                Assert.True(Task.Run(() => narrow.Text = "One" + System.Environment.NewLine + "Two").Wait(5000), "clipping ends");
+                Assert.Equal("One", Field<string>(narrow, "text"));
+                var unsized = new TextArea<Inputs>(scene, Vector2.Zero);
+                Assert.True(Task.Run(() => unsized.OverflowAction = OverflowActions.Scale).Wait(5000), "scaling ends");
             });
         }
 

@@ -4,6 +4,7 @@ using MeanMachines.Objects.Environment;
 using MeanMachines.Objects.Player;
 using MeanMachines.Scenes;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TALBETRA;
 using VirtualPads;
@@ -270,6 +271,17 @@ namespace MeanMachines.Tests
                 Assert.Equal(new[] { "Player 1", "42" }, hud.Attachments.OfType<TextArea<Inputs>>().Select(t => t.Text));
                 Assert.Equal(new[] { "6", null, "3" }, hud.Attachments.OfType<HUDItemBox>()
                     .Select(b => b.Visible ? b.Attachments.OfType<TextArea<Inputs>>().Single().Text : null));
+
+                // The fuel gauge's overflow bar keeps its empty left end below a full tank
+                var end = new Color[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    one.Fuel = 0.5f + 0.5f * i;
+                    TestGame.Step(1);
+                    end[i] = TestGame.Pixel(Vector2.Transform(hud.Position + (new Vector2(12, 26) - hud.Sprite.GetOrigin(SpriteEffects.None)) * hud.Scale,
+                        battle.InterfaceTransformMatrix));
+                }
+                Assert.Equal(end[1], end[0]);
             });
         }
     }

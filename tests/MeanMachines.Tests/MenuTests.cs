@@ -204,6 +204,8 @@ namespace MeanMachines.Tests
                 Press(Buttons.LeftThumbstickLeft, 2);
                 Assert.Equal((sound - 1) / 100f, Engine.AudioPlayer.SoundVolumeSetting);
                 Assert.Equal((music - 2) / 100f, Engine.AudioPlayer.MusicVolumeSetting);
+                Engine.AudioPlayer.PlaySound("MenuOpen");
+                Assert.True(Engine.AudioPlayer.IsPlaying("MenuOpen"));
             });
         }
 

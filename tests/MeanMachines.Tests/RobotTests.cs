@@ -106,6 +106,17 @@ namespace MeanMachines.Tests
                 Assert.InRange(robot.Position.Y, rest - 5, rest + 5);
                 Assert.True(info.Fuel >= 1, "hovering refuels");
 
+                // The fuel meter on its back: below a full tank its overflow bar stays as empty as at a full tank
+                FuelMeter meter = battle.Entities<FuelMeter>().Single();
+                var shown = new Color[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    info.Fuel = 0.2f + 0.8f * i;
+                    TestGame.Step(1);
+                    shown[i] = TestGame.Pixel(Vector2.Transform(meter.Position + new Vector2(0, 5), battle.View.WorldMatrix));
+                }
+                Assert.Equal(shown[1], shown[0]);
+
                 VirtualGamePads.Set(PlayerIndex.One, Buttons.LeftThumbstickRight, true);
                 Run(15);
                 Assert.True(Math.Abs(robot.Angle) > 0.05f, "strafing tilts the robot");

@@ -85,6 +85,14 @@ namespace MeanMachines.Tests
             }
         }
 
+        /// <summary>The colour at a point of the window in the last frame drawn.</summary>
+        public static Color Pixel(Vector2 point)
+        {
+            var pixel = new Color[1];
+            engine.GraphicsDevice.GetBackBufferData(new Rectangle((int)point.X, (int)point.Y, 1, 1), pixel, 0, 1);
+            return pixel[0];
+        }
+
         /// <summary>Steps until the condition holds; fails after the given number of frames.</summary>
         public static void StepUntil(Func<bool> condition, int maxFrames, string what)
         {

@@ -26,7 +26,7 @@ namespace MeanMachines
         public float DamageDealtTotal { get { return DamageDealt.Sum(); } }
         public int ProjectilesFired { get; set; }
         public int ProjectilesHit { get; set; }
-        public float Accuracy { get { return (float)ProjectilesHit / (float)ProjectilesFired; } }
+        public float Accuracy { get { return ProjectilesFired == 0 ? 0 : (float)ProjectilesHit / (float)ProjectilesFired; } }
         int[] partsRemoved = new int[5];
         public int[] PartsWrecked { get { return partsRemoved; } }
         int[] kills = new int[4];

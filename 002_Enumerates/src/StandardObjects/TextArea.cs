@@ -90,7 +90,7 @@ namespace TALBETRA
         private Vector2 offset = Vector2.Zero;
         private Vector2 meassurements = Vector2.Zero;
 
-        public string Font { set { font = Engine.Content.Load<SpriteFont>("Fonts/" + value); } }
+        public string Font { set { font = Engine.Content.Load<SpriteFont>("Fonts/" + value); Recalculate(); } }
 
         public TextArea(Scene<Inputs> scene, Vector2 position) : base(scene, position)
         {
@@ -102,7 +102,7 @@ namespace TALBETRA
         {
             if (OverflowAction != OverflowActions.Scale)
             {
-                text = Area.Width > 0 ? HelpFunctions.AddLineBreaks(text, font, Area.Width, Scale.X * extraScale.X) : Text;
+                text = Area.Width > 0 ? HelpFunctions.AddLineBreaks(text, font, Area.Width, Scale.X * extraScale.X) : text;
             }
 
             meassurements = font.MeasureString(text);
@@ -111,6 +111,7 @@ namespace TALBETRA
         private void Recalculate()
         {
             text = originalText;
+            extraScale = Vector2.One;
             UpdateToDraw();
 
             switch (OverflowAction)
@@ -132,7 +133,7 @@ namespace TALBETRA
                 case OverflowActions.Scale:
                     extraScale = Vector2.One;
 
-                    while (meassurements.X * extraScale.X > Size.X || (meassurements.Y - font.LineSpacing * 0.25f) * extraScale.Y > Size.Y)
+                    while (Size.X > 0 && Size.Y > 0 && (meassurements.X * extraScale.X > Size.X || (meassurements.Y - font.LineSpacing * 0.25f) * extraScale.Y > Size.Y))
                     {
                         text = originalText;
                         extraScale *= 0.99f;

@@ -57,6 +57,7 @@ namespace TALBETRA
         }
 
         private List<Effect> playingEffects;
+        private Dictionary<string, Cue> lastCues = new Dictionary<string, Cue>();
         private bool soundEnabled;
 
         /// <summary>
@@ -233,6 +234,7 @@ namespace TALBETRA
 
             // Plays the cue
             Cue sound = sounds.GetCue(name);
+            lastCues[name] = sound;
             sound.Play();
             return sound;
         }
@@ -244,7 +246,8 @@ namespace TALBETRA
         /// <returns></returns>
         public bool IsPlaying(String name)
         {
-            return sounds.GetCue(name).IsPlaying;
+            Cue cue;
+            return lastCues.TryGetValue(name, out cue) && cue.IsPlaying;
         }
 
         /// <summary>
@@ -286,6 +289,7 @@ namespace TALBETRA
 
             // Make cue and set a parameter
             var cue = sounds.GetCue(name);
+            lastCues[name] = cue;
             if (parameterName != "") cue.SetVariable(parameterName, parameterValue);
 
             // Make the emitter to box the cue

@@ -18,6 +18,13 @@ namespace TALBETRA
             pixel.SetData(new Color[] { Color.White });
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                pixel.Dispose();
+            base.Dispose(disposing);
+        }
+
         public void DrawRectangleFilled(Rectangle rectangle, Color color, float depth)
         {
             Draw(pixel, rectangle, null, color, 0, Vector2.Zero, SpriteEffects.None, depth);

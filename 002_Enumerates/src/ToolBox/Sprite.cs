@@ -161,7 +161,24 @@ namespace TALBETRA
             #region Origins
             this.origin = origin;
             originHorizontal = new Vector2(FrameWidth - origin.X, origin.Y);
-            originVertical = new Vector2(origin.X, Texture.Height - origin.Y);
+            originVertical = new Vector2(origin.X, FrameHeight - origin.Y);
+            #endregion
+
+            #region Texture Data
+            Color[] colorData = GetColorData(Texture);
+            TextureData = new bool[3, Texture.Width, Texture.Height];
+
+            for (int y = 0; y < Texture.Height; y++)
+            {
+                for (int x = 0; x < Texture.Width; x++)
+                {
+                    bool pixel = colorData[x + (y * Texture.Width)].A > SpriteLibrary.ALPHA_THRESHOLD;
+                    int frameX = x - x % FrameWidth, frameY = y - y % FrameHeight;
+                    textureData[(int)SpriteEffects.None, x, y] = pixel;
+                    textureData[(int)SpriteEffects.FlipHorizontally, 2 * frameX + FrameWidth - 1 - x, y] = pixel;
+                    textureData[(int)SpriteEffects.FlipVertically, x, 2 * frameY + FrameHeight - 1 - y] = pixel;
+                }
+            }
             #endregion
 
             #region Source Rectangles

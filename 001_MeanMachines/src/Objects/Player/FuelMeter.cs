@@ -58,7 +58,7 @@ namespace MeanMachines.Objects.Player
                 Depth - 0.0000001f);
 
             source = Sprite.GetSourceRectangle(0);
-            source.Y = 51 - (int)(33 * Math.Min(1, (fuelLevel - 1) / 1.5f));
+            source.Y = 51 - (int)(33 * Math.Max(0, Math.Min(1, (fuelLevel - 1) / 1.5f)));
             source.Height -= source.Y;
             SpriteBatch.Draw(
                 Sprite.Texture,

@@ -151,7 +151,7 @@ namespace MeanMachines.Objects
                     var ownage = (PlayerPart)other;
 
                     //Small effect on the hit part
-                    other.Body.ApplyTorque(10 * (BoundingBox.Center.X > other.BoundingBox.X ? 1 : -1));
+                    other.Body.ApplyTorque(10 * (BoundingBox.Center.X > other.BoundingBox.Center.X ? 1 : -1));
                     other.Body.ApplyLinearImpulse(ConvertUnits.ToSimUnits(HelpFunctions.SpeedVector(10, Angle)) * 10);
 
                     if (ownage.Index != OwnerIndex.None)

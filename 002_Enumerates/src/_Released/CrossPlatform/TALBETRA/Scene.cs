@@ -48,6 +48,12 @@ namespace TALBETRA
         {
             foreach (GameObject<Inputs> gameObject in Components)
                 gameObject.Destroy();
+            foreach (GameObject<Inputs> gameObject in toInitialize.ToArray())
+            {
+                gameObject.Destroy();
+                Remove(gameObject);
+                toDispose.Add(gameObject);
+            }
             Update(null);
             System.GC.Collect();
         }
@@ -146,7 +152,7 @@ namespace TALBETRA
         /// </summary>
         public void Remove(GameObject<Inputs> co)
         {
-            if (components.Remove(co))
+            if (components.Remove(co) || toInitialize.Remove(co))
             {
                 foreach (var type in Engine.GetTypes(co))
                 {

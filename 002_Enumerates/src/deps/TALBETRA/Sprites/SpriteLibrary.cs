@@ -94,14 +94,14 @@ namespace TALBETRA {
             //Load all of the sprites in the folders, then load the rest
             foreach (string folderPath in GetFolders()) {
                 foreach (string spritePath in GetTexturesInFolder(folderPath)) {
-                    if (toLoad.Any(x => x.SpritePath == spritePath) == false) {
+                    if (toLoad.Any(x => x.SpritePath.ToLower() == spritePath.ToLower()) == false) {
                         LoadSprite(new SpriteLoadingInformation() { SpritePath = spritePath, BoundingBoxArea = Sprite.MAXIMUM_BOUNDING_BOX });
                     }
                 }
             }
             //Repeat for root
             foreach (string spritePath in GetTexturesInFolder("")) {
-                if (toLoad.Any(x => x.SpritePath == spritePath) == false) {
+                if (toLoad.Any(x => x.SpritePath.ToLower() == spritePath.ToLower()) == false) {
                     LoadSprite(new SpriteLoadingInformation() { SpritePath = spritePath, BoundingBoxArea = Sprite.MAXIMUM_BOUNDING_BOX });
                 }
             }
@@ -239,7 +239,7 @@ namespace TALBETRA {
         }
         #endregion
         public void LoadSprite(SpriteLoadingInformation newSpriteInfo) {
-            if (sprites.ContainsKey(newSpriteInfo.SpritePath.ToLower())) {
+            if (sprites.ContainsKey(newSpriteInfo.SpritePath.ToLower()) || toLoad.Any(x => x.SpritePath.ToLower() == newSpriteInfo.SpritePath.ToLower())) {
                 throw new InvalidOperationException("The sprite has already been loaded.");
             }
             toLoad.Add(newSpriteInfo);
@@ -292,7 +292,8 @@ namespace TALBETRA {
         }
 
         public string GetPath(Sprite sprite) {
-            string retVal = spritePaths[sprite];
+            string retVal;
+            spritePaths.TryGetValue(sprite, out retVal);
             if (retVal == null) {
                 throw new IndexOutOfRangeException("Cannot find a the sprite you're looking for.");
             }

@@ -51,7 +51,7 @@ namespace MeanMachines.Objects.Menu
         private float sliderSpeed; // Sätts högre och högre så länge man håller nere vänster eller höger.
         private float sliderBuffer; // Behövs för att sliders skall åka mjukt.
         private float markerVariation; // Markören i menyn svävar runt medan man är i menyn.
-        private int markerDirection;
+        private int markerDirection = 1;
         public int MaxDrawY { get { return coverBoard.BoundingBox.Bottom - 10; } }
 
         public MenuBody(MenuScene scene)

@@ -166,7 +166,7 @@ namespace MeanMachines.Objects.Player
 				                 DrawAngle, Sprite.GetOrigin(SpriteEffect), Scale, SpriteEffect, Depth - 0.0000001f);
 
 				gaugeRectangle = Sprite.GetSourceRectangle(0);
-				gaugeRectangle.Width = 25 + (int)(121 * Math.Min(1f, (Info.Fuel - 1f) / 1.5f));
+				gaugeRectangle.Width = 25 + (int)(121 * Math.Max(0f, Math.Min(1f, (Info.Fuel - 1f) / 1.5f)));
 				SpriteBatch.Draw(Sprite.Texture, Position, gaugeRectangle,
 				                 Blending, DrawAngle, Sprite.GetOrigin(SpriteEffect), Scale,
 				                 SpriteEffect, Depth - 0.0000002f);

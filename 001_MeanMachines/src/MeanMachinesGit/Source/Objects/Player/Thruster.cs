@@ -100,8 +100,8 @@ namespace MeanMachines.Objects.Player
 						if (Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel < FUEL_RUMBLE_PERCENT)
 							Input.AddRumbleEvent(new RumbleEvent(Creator.PlayerIndex,
 							                                     1f -
-							                                     (Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel -
-							                                      FUEL_RUMBLE_PERCENT) / FUEL_RUMBLE_PERCENT, 1, RumbleType.LowFrequency));
+							                                     Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel /
+							                                     FUEL_RUMBLE_PERCENT, 1, RumbleType.LowFrequency));
 					}
 					else
 					{
