@@ -131,8 +131,6 @@ namespace TALBETRA
                     }
                     break;
                 case OverflowActions.Scale:
-                    extraScale = Vector2.One;
-
                     while (Size.X > 0 && Size.Y > 0 && (meassurements.X * extraScale.X > Size.X || (meassurements.Y - font.LineSpacing * 0.25f) * extraScale.Y > Size.Y))
                     {
                         text = originalText;
