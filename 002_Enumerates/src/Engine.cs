@@ -318,7 +318,7 @@ namespace TALBETRA
                 FrameNumber++;
         }
 
-        // üë®üíæ Savegame Methods
+        // Savegame Methods
         public void Save()
         {
             if (!IsUsingSaving)

@@ -80,12 +80,12 @@ namespace TALBETRA
             protected set { boundingBox = value; }
         }
 
-        private bool ignoreBoundingBoxUpdates = true;
+        private bool ignoreTransformationUpdates = true;
 
         public bool IgnoreTransformationUpdates
         {
-            get { return ignoreBoundingBoxUpdates; }
-            set { ignoreBoundingBoxUpdates = value; }
+            get { return ignoreTransformationUpdates; }
+            set { ignoreTransformationUpdates = value; }
         }
 
         protected virtual void UpdateBoundingBox()
@@ -289,8 +289,7 @@ namespace TALBETRA
         }
         public void DetachAll()
         {
-            GameObject<Inputs>[] a = attachments.ToArray();
-            foreach (GameObject<Inputs> item in a)
+            foreach (GameObject<Inputs> item in attachments.ToArray())
                 Detach(item);
         }
         public bool HasAttachment(GameObject<Inputs> attachment)

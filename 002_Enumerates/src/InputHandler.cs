@@ -249,52 +249,36 @@ namespace TALBETRA
             // Find out if the engine is active. In case it is not, return released
             if (engine.IsActive)
             {
-                GamePadButtons buttons;
-                GamePadDPad dPad;
-                GamePadTriggers triggers;
-                GamePadThumbSticks thumbSticks;
                 switch (input)
                 {
                     case GamePadInputs.Left:
-                        dPad = state.DPad;
-                        return dPad.Left;
+                        return state.DPad.Left;
                     case GamePadInputs.Right:
-                        dPad = state.DPad;
-                        return dPad.Right;
+                        return state.DPad.Right;
                     case GamePadInputs.Up:
-                        dPad = state.DPad;
-                        return dPad.Up;
+                        return state.DPad.Up;
                     case GamePadInputs.Down:
                         return state.DPad.Down;
                     case GamePadInputs.A:
-                        buttons = state.Buttons;
-                        return buttons.A;
+                        return state.Buttons.A;
                     case GamePadInputs.B:
-                        buttons = state.Buttons;
-                        return buttons.B;
+                        return state.Buttons.B;
                     case GamePadInputs.X:
-                        buttons = state.Buttons;
-                        return buttons.X;
+                        return state.Buttons.X;
                     case GamePadInputs.Y:
-                        buttons = state.Buttons;
-                        return buttons.Y;
+                        return state.Buttons.Y;
                     case GamePadInputs.Start:
-                        buttons = state.Buttons;
-                        return buttons.Start;
+                        return state.Buttons.Start;
                     case GamePadInputs.Back:
-                        buttons = state.Buttons;
-                        return buttons.Back;
+                        return state.Buttons.Back;
                     case GamePadInputs.BigButton:
-                        buttons = state.Buttons;
-                        return buttons.BigButton;
+                        return state.Buttons.BigButton;
                     case GamePadInputs.BumperLeft:
-                        buttons = state.Buttons;
-                        return buttons.LeftShoulder;
+                        return state.Buttons.LeftShoulder;
                     case GamePadInputs.BumperRight:
                         return state.Buttons.RightShoulder;
                     case GamePadInputs.TriggerLeft:
-                        triggers = state.Triggers;
-                        if (triggers.Left > TriggerThreshold)
+                        if (state.Triggers.Left > TriggerThreshold)
                             return ButtonState.Pressed;
                         return ButtonState.Released;
                     case GamePadInputs.TriggerRight:
@@ -302,18 +286,15 @@ namespace TALBETRA
                             return ButtonState.Pressed;
                         return ButtonState.Released;
                     case GamePadInputs.ThumbstickLeftLeft:
-                        thumbSticks = state.ThumbSticks;
-                        if (thumbSticks.Left.X < -ThumbstickThreshold)
+                        if (state.ThumbSticks.Left.X < -ThumbstickThreshold)
                             return ButtonState.Pressed;
                         return ButtonState.Released;
                     case GamePadInputs.ThumbstickLeftRight:
-                        thumbSticks = state.ThumbSticks;
-                        if (thumbSticks.Left.X > ThumbstickThreshold)
+                        if (state.ThumbSticks.Left.X > ThumbstickThreshold)
                             return ButtonState.Pressed;
                         return ButtonState.Released;
                     case GamePadInputs.ThumbstickLeftUp:
-                        thumbSticks = state.ThumbSticks;
-                        if (thumbSticks.Left.Y > ThumbstickThreshold)
+                        if (state.ThumbSticks.Left.Y > ThumbstickThreshold)
                             return ButtonState.Pressed;
                         return ButtonState.Released;
                     case GamePadInputs.ThumbstickLeftDown:

@@ -23,13 +23,7 @@ namespace TALBETRA
         {
             Width = width;
             Height = height;
-            int x = 0;
-            int y = 0;
-            int toWidth;
-            int toHeight;
-            toWidth = this.Engine.DefaultView.Width;
-            toHeight = this.Engine.DefaultView.Height;
-            View = new View<Inputs>(this, new Rectangle(x, y, toWidth, toHeight));
+            View = new View<Inputs>(this, new Rectangle(0, 0, Engine.DefaultView.Width, Engine.DefaultView.Height));
             ((AudioPlayer<Inputs>)Game.Services.GetService(typeof(AudioPlayer<Inputs>))).View = View;
             List<Type> entityTypes = Engine.GetAllEntityTypes();
             foreach (Type entityType in entityTypes)
@@ -240,20 +234,20 @@ namespace TALBETRA
             switch (direction)
             {
                 case Directions.Left:
-                    vector1 = new Vector2((float)fallingBox.Left, (float)fallingBox.Top);
-                    vector2 = new Vector2(0.0f, (float)(fallingBox.Y));
+                    vector1 = new Vector2(fallingBox.Left, fallingBox.Top);
+                    vector2 = new Vector2(0.0f, fallingBox.Y);
                     break;
                 case Directions.Right:
-                    vector1 = new Vector2((float)fallingBox.Left, (float)fallingBox.Top);
-                    vector2 = new Vector2((float)(Width), (float)(fallingBox.Y));
+                    vector1 = new Vector2(fallingBox.Left, fallingBox.Top);
+                    vector2 = new Vector2(Width, fallingBox.Y);
                     break;
                 case Directions.Up:
-                    vector1 = new Vector2((float)fallingBox.Left, (float)fallingBox.Top);
-                    vector2 = new Vector2((float)(fallingBox.X), 0.0f);
+                    vector1 = new Vector2(fallingBox.Left, fallingBox.Top);
+                    vector2 = new Vector2(fallingBox.X, 0.0f);
                     break;
                 case Directions.Down:
-                    vector1 = new Vector2((float)fallingBox.Left, (float)fallingBox.Top);
-                    vector2 = new Vector2((float)(fallingBox.X), (float)(Height));
+                    vector1 = new Vector2(fallingBox.Left, fallingBox.Top);
+                    vector2 = new Vector2(fallingBox.X, Height);
                     break;
             }
             SpriteObject<Inputs> currentNearest = null;

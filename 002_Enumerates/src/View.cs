@@ -121,7 +121,7 @@ namespace TALBETRA
         }
         #endregion
 
-        #region Bredd ochh Longdd
+        #region Bredd och Längd
         public int Width
         {
             get
@@ -265,10 +265,10 @@ namespace TALBETRA
             letLocationBeOutside = true;
             CenterLocation = HelpFunctions.ToVector2( gotoArea.Center);
             
-            Zoom = new float[]{Width / (float)(CenterLocation.X - GotoArea.Left) / 2,
-                           Width / (float)(GotoArea.Right - CenterLocation.X) / 2,
-                           Height / (float)(CenterLocation.Y - GotoArea.Top) / 2,
-                           Height / (float)(GotoArea.Bottom - CenterLocation.Y) / 2}.Min();
+            Zoom = new float[]{Width / (CenterLocation.X - GotoArea.Left) / 2,
+                           Width / (GotoArea.Right - CenterLocation.X) / 2,
+                           Height / (CenterLocation.Y - GotoArea.Top) / 2,
+                           Height / (GotoArea.Bottom - CenterLocation.Y) / 2}.Min();
             letLocationBeOutside = false;
             CenterLocation = CenterLocation;
         }

@@ -49,7 +49,7 @@ namespace TALBETRA {
         private AutoResetEvent[] workFinishedEvents = new AutoResetEvent[WORKERS];
         public const int ALPHA_THRESHOLD = 124;
         private readonly object syncLock;
-        private int[] affrinityIds = new int[] {1, 3, 4, 5 };
+        private int[] affinityIds = new int[] {1, 3, 4, 5 };
         private int nextToCheck = 0, finishedThreads = 0;
         private Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
         private Dictionary<Sprite, string> spritePaths = new Dictionary<Sprite, string>();

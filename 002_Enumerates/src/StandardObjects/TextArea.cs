@@ -88,7 +88,7 @@ namespace TALBETRA
 
         private Vector2 extraScale = Vector2.One;
         private Vector2 offset = Vector2.Zero;
-        private Vector2 meassurements = Vector2.Zero;
+        private Vector2 measurements = Vector2.Zero;
 
         public string Font { set { font = Engine.Content.Load<SpriteFont>("Fonts/" + value); Recalculate(); } }
 
@@ -105,7 +105,7 @@ namespace TALBETRA
                 text = Area.Width > 0 ? HelpFunctions.AddLineBreaks(text, font, Area.Width, Scale.X * extraScale.X) : text;
             }
 
-            meassurements = font.MeasureString(text);
+            measurements = font.MeasureString(text);
         }
 
         private void Recalculate()
@@ -117,7 +117,7 @@ namespace TALBETRA
             switch (OverflowAction)
             {
                 case OverflowActions.Clip:
-                    while (meassurements.Y * Scale.Y > Area.Height)
+                    while (measurements.Y * Scale.Y > Area.Height)
                     {
                         if (text.Contains(Environment.NewLine))
                         {
@@ -131,7 +131,7 @@ namespace TALBETRA
                     }
                     break;
                 case OverflowActions.Scale:
-                    while (Size.X > 0 && Size.Y > 0 && (meassurements.X * extraScale.X > Size.X || (meassurements.Y - font.LineSpacing * 0.25f) * extraScale.Y > Size.Y))
+                    while (Size.X > 0 && Size.Y > 0 && (measurements.X * extraScale.X > Size.X || (measurements.Y - font.LineSpacing * 0.25f) * extraScale.Y > Size.Y))
                     {
                         text = originalText;
                         extraScale *= 0.99f;
@@ -146,10 +146,10 @@ namespace TALBETRA
                     offset = new Vector2(0, offset.Y);
                     break;
                 case HorizontalAlignments.Middle:
-                    offset = new Vector2((meassurements.X - (Area.Width / Scale.X) / extraScale.X) / 2, offset.Y);
+                    offset = new Vector2((measurements.X - (Area.Width / Scale.X) / extraScale.X) / 2, offset.Y);
                     break;
                 case HorizontalAlignments.Right:
-                    offset = new Vector2(meassurements.X - (Area.Width / Scale.X) / extraScale.X, offset.Y);
+                    offset = new Vector2(measurements.X - (Area.Width / Scale.X) / extraScale.X, offset.Y);
                     break;
             }
 
@@ -162,10 +162,10 @@ namespace TALBETRA
 
                     break;
                 case VerticalAlignments.Middle:
-                    offset = new Vector2(offset.X, (meassurements.Y - (Area.Height / Scale.Y) / extraScale.Y) / 2);
+                    offset = new Vector2(offset.X, (measurements.Y - (Area.Height / Scale.Y) / extraScale.Y) / 2);
                     break;
                 case VerticalAlignments.Bottom:
-                    offset = new Vector2(offset.X, meassurements.Y - (Area.Height / Scale.Y) / extraScale.Y);
+                    offset = new Vector2(offset.X, measurements.Y - (Area.Height / Scale.Y) / extraScale.Y);
                     break;
             }
 
@@ -174,7 +174,7 @@ namespace TALBETRA
 
         protected override void NewBoundingBox()
         {
-            BoundingBox = new Rectangle((int)(Position.X - offset.X * Scale.X), (int)(Position.Y - offset.Y * Scale.Y), (int)(meassurements.X * Scale.X * extraScale.X), (int)(meassurements.Y * Scale.Y * extraScale.Y));
+            BoundingBox = new Rectangle((int)(Position.X - offset.X * Scale.X), (int)(Position.Y - offset.Y * Scale.Y), (int)(measurements.X * Scale.X * extraScale.X), (int)(measurements.Y * Scale.Y * extraScale.Y));
         }
 
         protected override void OnScaleChanged()

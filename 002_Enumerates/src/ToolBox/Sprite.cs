@@ -245,15 +245,14 @@ namespace TALBETRA
 
                     if (complicatedShape)
                     {
-                        Texture2D tex = Texture;
                         uint[] data = new uint[GetSourceRectangle(index).Width * GetSourceRectangle(index).Height];
-                        tex.GetData(0, GetSourceRectangle(index), data, 0, GetSourceRectangle(index).Width * GetSourceRectangle(index).Height);
+                        Texture.GetData(0, GetSourceRectangle(index), data, 0, GetSourceRectangle(index).Width * GetSourceRectangle(index).Height);
 
-                        Vertices verticess = PolygonTools.CreatePolygon(data, GetSourceRectangle(index).Width, false);
-                        verticess.Translate(-GetOrigin(SpriteEffects.None));
-                        verticess = SimplifyTools.ReduceByDistance(verticess, 4);
+                        Vertices outline = PolygonTools.CreatePolygon(data, GetSourceRectangle(index).Width, false);
+                        outline.Translate(-GetOrigin(SpriteEffects.None));
+                        outline = SimplifyTools.ReduceByDistance(outline, 4);
 
-                        List<Vertices> convexPartsOfComplex = BayazitDecomposer.ConvexPartition(verticess);
+                        List<Vertices> convexPartsOfComplex = BayazitDecomposer.ConvexPartition(outline);
 
                         Vector2 scale = new Vector2(ConvertUnits.ToSimUnits(1));
 
