@@ -114,7 +114,7 @@ namespace MeanMachines
                     t.Start(60 + Engine.Random.Next(60));
                 }
                 else
-                    Body.CollidesWith = Category.Cat6;
+                    Body.CollidesWith = WALLS;
 
                 CastShadow = true;
 

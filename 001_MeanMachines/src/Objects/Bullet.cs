@@ -138,7 +138,7 @@ namespace MeanMachines.Objects
                     
                     if (Index != OwnerIndex.None)
                     {
-                        Battle.GetPlayerInformation(Index.ToPlayerIndex()).Score += 4;
+                        Battle.GetPlayerInformation(Index.ToPlayerIndex()).Score += Balance.BULLET_HIT_SCORE_GAIN;
                         Battle.GetPlayerInformation(index.ToPlayerIndex()).DamageDealt[(int)part.Index] += damageTaken;
                         Battle.GetPlayerInformation(index.ToPlayerIndex()).ProjectilesHit++;
                     }

@@ -138,7 +138,7 @@ namespace MeanMachines.Objects
         {
             if (LastAttacker != OwnerIndex.None && LastAttacker != Index)
             {
-                Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Score += 10;
+                Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Score += Balance.REMOVE_PART_SCORE_GAIN;
                 Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).PartsWrecked[(int)Index]++;
             }
 

@@ -231,7 +231,7 @@ namespace MeanMachines.Objects
                 if (GameEngine.IsSingleplayer) {
                     int rank = GameEngine.OfferHighscore(new HighscoreEntry(
                         GameEngine.GetPlayer(parts[0].Index).Name,
-                        (Scene as MeanMachines.Scenes.Battle).GetPlayerInformation(parts[0].Index).TravelDistance / 80,
+                        (Scene as MeanMachines.Scenes.Battle).GetPlayerInformation(parts[0].Index).TravelDistance / Balance.PIXELS_PER_METER,
                         (Scene as MeanMachines.Scenes.Battle).GetPlayerInformation(parts[0].Index).Score));
                     parts[0].Rank = rank;
 

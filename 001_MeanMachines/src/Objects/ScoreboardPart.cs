@@ -248,7 +248,7 @@ namespace MeanMachines.Objects
                     if (hits < info.ProjectilesHit)
                     {
                         hits += Math.Max(1, (int)((info.ProjectilesHit - hits) * 0.15f));
-                        scores[0] = hits * 4;
+                        scores[0] = hits * Balance.BULLET_HIT_SCORE_GAIN;
                     }
                     else IsFinishedCounting = true;
                     return;
@@ -263,7 +263,7 @@ namespace MeanMachines.Objects
                                 break;
                             }
                         }
-                        scores[1] = partsWrecked.Sum() * 10;
+                        scores[1] = partsWrecked.Sum() * Balance.REMOVE_PART_SCORE_GAIN;
                     }
                     else IsFinishedCounting = true; return;
                 case 2:
@@ -277,26 +277,26 @@ namespace MeanMachines.Objects
                                 break;
                             }
                         }
-                        scores[2] = kills.Sum() * 100;
+                        scores[2] = kills.Sum() * Balance.KILL_CORE_SCORE_GAIN;
                     }
                     else IsFinishedCounting = true; return;
                 case 3:
                     if (travelDistance < info.TravelDistance)
                     {
                         travelDistance = Math.Min(info.TravelDistance, travelDistance + Math.Max(80, (int)((info.TravelDistance - travelDistance) * 0.1f)));
-                        scores[3] = travelDistance / 20;
+                        scores[3] = travelDistance / Balance.ASCENDING_LENGTH_FOR_SCORE_GAIN;
                     }
                     else IsFinishedCounting = true;
                     return;
                 case 4:
-                    scores[4] = (int)Balance.GOAL_SCORE_GAIN[(int)info.FinishPosition];
+                    scores[4] = Balance.GOAL_SCORE_GAIN[(int)info.FinishPosition];
                     IsFinishedCounting = true;
                     return;
                 case 5:
                     if (destroyed < info.Destroyed)
                     {
                         destroyed += Math.Max(1, (int)((info.Destroyed - destroyed) * 0.15f));
-                        scores[5] = -destroyed * 50;
+                        scores[5] = -destroyed * Balance.DEATH_SCORE_LOSS;
                     }
                     else IsFinishedCounting = true;
                     return; 
@@ -307,7 +307,7 @@ namespace MeanMachines.Objects
                         {
                             selfdestructs += Math.Max(1, (int)((info.Selfdestructs - selfdestructs) * 0.15f));
                         }
-                        scores[5] = -(destroyed + selfdestructs) * 50;
+                        scores[5] = -(destroyed + selfdestructs) * Balance.DEATH_SCORE_LOSS;
                     }
                     else IsFinishedCounting = true;
                     return;
@@ -318,7 +318,7 @@ namespace MeanMachines.Objects
                         {
                             scorched += Math.Max(1, (int)((info.Scorched - scorched) * 0.15f));
                         }
-                        scores[5] = -(destroyed + selfdestructs + scorched) * 50;
+                        scores[5] = -(destroyed + selfdestructs + scorched) * Balance.DEATH_SCORE_LOSS;
                     }
                     else IsFinishedCounting = true;
                     return;
@@ -469,7 +469,7 @@ namespace MeanMachines.Objects
             {
                 if (CountIndex > 2)
                 {
-                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 281 + FirstSingleplayerOffset), (travelDistance / 80).ToString() + " m", HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
+                    SpriteBatch.DrawText(sum, Position + new Vector2(68, 281 + FirstSingleplayerOffset), (travelDistance / Balance.PIXELS_PER_METER).ToString() + " m", HorizontalAlignments.Middle, VerticalAlignments.Middle, Color.Black, Depth - 1e-7f);
                     SpriteBatch.DrawText(sum, Position + new Vector2(153, 281 + FirstSingleplayerOffset), ToScore(scores[3]), HorizontalAlignments.Middle, VerticalAlignments.Middle, POSITIVE, Depth - 1e-7f);
                 }
                 if (CountIndex > 3 && ScoringType == Scoreboard.ScoringTypes.Race)
@@ -526,7 +526,7 @@ namespace MeanMachines.Objects
                 int frame = 5;
                 if (Rank < 4)
                     frame = Rank;
-                else if (Rank < 99)
+                else if (Rank < GameEngine.HIGHSCORE_POSITIONS)
                     frame = 4;
                 SpriteBatch.Draw(ranks.Texture, Position + new Vector2(135, 570 + FirstSingleplayerOffset + RaceWithStockOffset + SecondSingleplayerAndBattleOffset), ranks.GetSourceRectangle(frame), Blending, DrawAngle, ranks.GetOrigin(SpriteEffect), Scale, SpriteEffect, Depth - 3e-7f);
                 if (frame == 4)

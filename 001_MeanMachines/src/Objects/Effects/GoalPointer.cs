@@ -46,7 +46,7 @@ namespace MeanMachines.Objects
             {
                 Alpha = HelpFunctions.MoveTowards(Alpha, 0f, 0.025f);
             }
-            text.Text = (distance / 80).ToString() + " m";
+            text.Text = (distance / Balance.PIXELS_PER_METER).ToString() + " m";
             base.Update(gameTime);
 
 		}

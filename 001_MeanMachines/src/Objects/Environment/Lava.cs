@@ -26,7 +26,7 @@ namespace MeanMachines.Objects.Environment
         public Lava(Battle scene, Vector2 position)
             : base(scene, position)
         {
-            raiseSpeed = 2.5f;
+            raiseSpeed = Balance.LAVA_SPEED_START;
 
             Sprite = SpriteLibrary.Get("Environment/Lava");
             DepthValue = 500;
@@ -45,8 +45,8 @@ namespace MeanMachines.Objects.Environment
                 Position = Vector2.Lerp(Position, new Vector2(Position.X, Scene.View.Area.Bottom - 150), 0.05f);
             }
             else {
-                Position = new Vector2(Position.X, (float)Math.Max(700, Position.Y - currentRaiseSpeed));
-                raiseSpeed += 0.00005f;
+                Position = new Vector2(Position.X, Math.Max(700, Position.Y - currentRaiseSpeed));
+                raiseSpeed += Balance.LAVA_SPEED_INCREASE;
                 currentRaiseSpeed = HelpFunctions.MoveTowards(currentRaiseSpeed, raiseSpeed, 0.005f);
 
                 if (Position.Y < Scene.View.Area.Top + 700 && Scene.GetEntities<MeanMachines.Objects.Player.Core>().Count == 0) {

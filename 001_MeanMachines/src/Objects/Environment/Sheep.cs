@@ -19,8 +19,8 @@ namespace MeanMachines.Objects.Environment
             direction = 1;
 
             Sprite = SpriteLibrary.Get("PowerUps/Sheep");
-            Body.CollisionCategories = Category.Cat9;
-            Body.CollidesWith = Category.All & ~Category.Cat9;
+            Body.CollisionCategories = MISC;
+            Body.CollidesWith = Category.All & ~MISC;
             Body.OnCollision += OnCollision;
             Body.IgnoreGravity = false;
             Body.SleepingAllowed = false;

@@ -18,7 +18,7 @@ namespace MeanMachines.Objects.Environment
 
             Body.IgnoreGravity = true;
             Body.BodyType = BodyType.Static;
-            Body.CollisionCategories = Category.Cat5;
+            Body.CollisionCategories = SOLIDS;
         }
     }
 }

@@ -174,7 +174,7 @@ namespace MeanMachines.Objects.Menu
             };
             for (int i = 0; i < 4; i++) // Här görs den första listan med knappar.
             {
-                buttons[i, 3] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 90f)) { Sprite = SpriteLibrary.Get("Menu/MapTypeButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
+                buttons[i, 3] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y)) { Sprite = SpriteLibrary.Get("Menu/MapTypeButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 3]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -193,7 +193,7 @@ namespace MeanMachines.Objects.Menu
             ((Button)buttons[2, 3]).Hover();
             for (int i = 0; i < 4; i++)
             {
-                buttons[i, 3] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 90f)) { Sprite = SpriteLibrary.Get("Menu/MapButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
+                buttons[i, 3] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y)) { Sprite = SpriteLibrary.Get("Menu/MapButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 3]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -212,7 +212,7 @@ namespace MeanMachines.Objects.Menu
             ((Button)buttons[0, 3]).Hover();
             for (int i = 0; i < 2; i++)
             {
-                buttons[i, 4] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 137f)) { Sprite = SpriteLibrary.Get("Menu/TimeStockButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
+                buttons[i, 4] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE)) { Sprite = SpriteLibrary.Get("Menu/TimeStockButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 4]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -229,12 +229,12 @@ namespace MeanMachines.Objects.Menu
                 gameBoard.Attach(buttons[i, 4]);
             }
             (buttons[0, 4]).FrameIndex = 0;
-            buttons[0, 5] = new Slider(this, gameBoard.Position + new Vector2(450f, 184f)) { DepthValue = gameBoard.DepthValue - 1, MinValue = 1, MaxValue = 99, ExtraCharacters = " minutes" };
+            buttons[0, 5] = new Slider(this, gameBoard.Position + new Vector2(BUTTON_START_X + SLIDER_HORIZONTAL_DISTANCE, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE * 2)) { DepthValue = gameBoard.DepthValue - 1, MinValue = 1, MaxValue = 99, ExtraCharacters = " minutes" };
             ((Slider)buttons[0, 5]).ValueChanged += delegate(GameObject<Inputs> s) { engine.Settings.TimeOrStock = ((Slider)s).Value; };
             gameBoard.Attach(buttons[0, 5]);
             for (int i = 0; i < 4; i++)
             {
-                buttons[i, 6] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 231f)) { Sprite = SpriteLibrary.Get("Menu/ItemRateButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
+                buttons[i, 6] = new Button(this, gameBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE * 3)) { Sprite = SpriteLibrary.Get("Menu/ItemRateButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = gameBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 6]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -249,12 +249,12 @@ namespace MeanMachines.Objects.Menu
                 gameBoard.Attach(buttons[i, 6]);
             }
             (buttons[2, 6]).FrameIndex = 4;
-            buttons[0, 7] = new Slider(this, robotBoard.Position + new Vector2(450f, 90f)) { DepthValue = robotBoard.DepthValue - 1, MinValue = 1, MaxValue = 99, ExtraCharacters = " seconds" };
+            buttons[0, 7] = new Slider(this, robotBoard.Position + new Vector2(BUTTON_START_X + SLIDER_HORIZONTAL_DISTANCE, BUTTON_START_Y)) { DepthValue = robotBoard.DepthValue - 1, MinValue = 1, MaxValue = 99, ExtraCharacters = " seconds" };
             ((Slider)buttons[0, 7]).ValueChanged += delegate(GameObject<Inputs> s) { engine.Settings.RespawnTime = ((Slider)s).Value; };
             robotBoard.Attach(buttons[0, 7]);
             for (int i = 0; i < 2; i++)
             {
-                buttons[i, 8] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 137f)) { Sprite = SpriteLibrary.Get("Menu/OnOffButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
+                buttons[i, 8] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE)) { Sprite = SpriteLibrary.Get("Menu/OnOffButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 8]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -267,7 +267,7 @@ namespace MeanMachines.Objects.Menu
             (buttons[0, 8]).FrameIndex = 0;
             for (int i = 0; i < 2; i++)
             {
-                buttons[i, 9] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 184f)) { Sprite = SpriteLibrary.Get("Menu/OnOffButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
+                buttons[i, 9] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE * 2)) { Sprite = SpriteLibrary.Get("Menu/OnOffButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 9]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -280,7 +280,7 @@ namespace MeanMachines.Objects.Menu
             (buttons[0, 9]).FrameIndex = 0;
             for (int i = 0; i < 3; i++)
             {
-                buttons[i, 10] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, 231f)) { Sprite = SpriteLibrary.Get("Menu/FuelLevelButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
+                buttons[i, 10] = new Button(this, robotBoard.Position + new Vector2(BUTTON_START_X + BUTTON_HORIZONTAL_DISTANCE * i, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE * 3)) { Sprite = SpriteLibrary.Get("Menu/FuelLevelButtons"), ActiveImage = i * 2, InactiveImage = 1 + i * 2, DepthValue = robotBoard.DepthValue - 1, Index = i };
                 ((Button)buttons[i, 10]).Hovered += delegate(GameObject<Inputs> s)
                 {
                     if (((Button)s).Index == 0)
@@ -294,7 +294,7 @@ namespace MeanMachines.Objects.Menu
             }
             (buttons[0, 10]).FrameIndex = 0;
 
-            buttons[0, 11] = new Slider(this, audioBoard.Position + new Vector2(450f, 90f)) { DepthValue = audioBoard.DepthValue - 1, MinValue = 0, MaxValue = 100, ExtraCharacters = " %" };
+            buttons[0, 11] = new Slider(this, audioBoard.Position + new Vector2(BUTTON_START_X + SLIDER_HORIZONTAL_DISTANCE, BUTTON_START_Y)) { DepthValue = audioBoard.DepthValue - 1, MinValue = 0, MaxValue = 100, ExtraCharacters = " %" };
             bool firstTime = true;
             ((Slider)buttons[0, 11]).ValueChanged += delegate(GameObject<Inputs> s)
             {
@@ -303,7 +303,7 @@ namespace MeanMachines.Objects.Menu
                     AudioPlayer.PlaySound("Clock");
             };
             audioBoard.Attach(buttons[0, 11]);
-            buttons[0, 12] = new Slider(this, audioBoard.Position + new Vector2(450f, 137f)) { DepthValue = audioBoard.DepthValue - 1, MinValue = 0, MaxValue = 100, ExtraCharacters = " %" };
+            buttons[0, 12] = new Slider(this, audioBoard.Position + new Vector2(BUTTON_START_X + SLIDER_HORIZONTAL_DISTANCE, BUTTON_START_Y + BUTTON_VERTICAL_DISTANCE)) { DepthValue = audioBoard.DepthValue - 1, MinValue = 0, MaxValue = 100, ExtraCharacters = " %" };
             ((Slider)buttons[0, 12]).ValueChanged += delegate(GameObject<Inputs> s) { AudioPlayer.MusicVolumeSetting = ((Slider)s).Value / 100f; };
             audioBoard.Attach(buttons[0, 12]);
 
@@ -377,7 +377,7 @@ namespace MeanMachines.Objects.Menu
             }
 
             markerVariation += MARKER_CHANGE_SPEED * markerDirection;
-            if (markerVariation >= 2f || markerVariation <= 0f)
+            if (markerVariation >= MARKER_CHANGE_AMOUNT || markerVariation <= 0f)
                 markerDirection *= -1;
 
             bool moveSlider = false;

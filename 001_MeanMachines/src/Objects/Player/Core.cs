@@ -308,9 +308,9 @@ namespace MeanMachines.Objects.Player
 				if (Index != OwnerIndex.None)
                 {
                     if (GameEngine.PlayersCount != 1)
-                        Battle.GetPlayerInformation(PlayerIndex).Score -= 50;
+                        Battle.GetPlayerInformation(PlayerIndex).Score -= Balance.DEATH_SCORE_LOSS;
                     Battle.GetPlayerInformation(PlayerIndex).Fuel = 1f;
-                    Battle.GetPlayerInformation(PlayerIndex).WeaponCharges[0] = 6;
+                    Battle.GetPlayerInformation(PlayerIndex).WeaponCharges[0] = Balance.BULLETS_MAX;
                     Battle.GetPlayerInformation(PlayerIndex).Stock -= 1;
                 }
 
@@ -359,7 +359,7 @@ namespace MeanMachines.Objects.Player
 						if (LastAttacker != OwnerIndex.None && LastAttacker != Index)
 						{
                             Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Kills[(int)Index]++;
-							Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Score += 100;
+							Battle.GetPlayerInformation(LastAttacker.ToPlayerIndex()).Score += Balance.KILL_CORE_SCORE_GAIN;
                             lastAttacker = LastAttacker;
                             AudioPlayer.PlaySound("Haha" + (int)GameEngine.GetPlayer(LastAttacker.ToPlayerIndex()).RobotIndex, this);
                         }

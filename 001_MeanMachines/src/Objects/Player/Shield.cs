@@ -71,7 +71,7 @@ namespace MeanMachines.Objects.Player {
         /// Disables the shield when its health is depleted.
         /// </summary>
         protected override void OnZeroHealth() {
-            Body.CollidesWith = 0;
+            Body.CollidesWith = Category.None;
             Visible = false;
         }
         /// <summary>

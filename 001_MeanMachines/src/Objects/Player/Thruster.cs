@@ -93,7 +93,7 @@ namespace MeanMachines.Objects.Player
 				// Fuel
 				if (GameEngine.Settings.FuelLevel != FuelLevels.Infinite && force < -MOVEMENT_THRESHOLD)
 				{
-					var change = 0.004f * -force / (float)GameEngine.Settings.FuelLevel;
+					var change = Balance.FUEL_DRAIN * -force / (float)GameEngine.Settings.FuelLevel;
 					if (Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel >= change)
 					{
                         Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel -= change;
@@ -116,7 +116,7 @@ namespace MeanMachines.Objects.Player
 					force = Math.Min(force, (distance - FLOAT_DISTANCE) / 20f);
 					if (distance < 1.6f * FLOAT_DISTANCE && Creator.Index != OwnerIndex.None &&
 					    Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel < 1f)
-                        Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel += 0.015f;
+                        Battle.GetPlayerInformation(Creator.PlayerIndex).Fuel += Balance.FUEL_RECOVERY_RATE;
 				}
 
 				

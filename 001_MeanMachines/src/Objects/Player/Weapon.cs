@@ -67,7 +67,7 @@ namespace MeanMachines.Objects.Player
             Health = 5f;
             WeaponType = WeaponTypes.Normal;
             gunhole = new Shooter(Battle, Position + new Vector2(60,0), Creator.Index);
-            gunhole.CooldownTime = 15f;
+            gunhole.CooldownTime = Balance.AUTO_FIRE_COOLDOWN;
             Attach(gunhole);
             Body.CollisionCategories = GetCollisionCategory(Creator.Index);
             Body.CollidesWith = THRASH | BULLETS;

@@ -14,7 +14,7 @@ namespace MeanMachines.Objects.PowerUps
         protected override void Affect(Player.Core taker)
         {
             AudioPlayer.PlaySound("Fuel", taker);
-            Battle.GetPlayerInformation(taker.PlayerIndex).Fuel = 2.5f;
+            Battle.GetPlayerInformation(taker.PlayerIndex).Fuel = Balance.FUEL_CELL_MAX_FUEL_MULTIPLIER;
         }
     }
 }

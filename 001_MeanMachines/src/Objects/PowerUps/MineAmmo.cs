@@ -29,7 +29,7 @@ namespace MeanMachines.Objects.PowerUps
                 }
             }
 
-            Battle.GetPlayerInformation(taker.PlayerIndex).WeaponCharges[(int)WeaponTypes.Mine] += 4;
+            Battle.GetPlayerInformation(taker.PlayerIndex).WeaponCharges[(int)WeaponTypes.Mine] += Balance.AMMO_AMOUNT_MINE;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace MeanMachines.Objects.PowerUps
                     taker.Weapon.WeaponType = Battle.GetPlayerInformation(taker.PlayerIndex).SecondaryWeapon;
                 }
             }
-            Battle.GetPlayerInformation(taker.PlayerIndex).WeaponCharges[1] += 3;
+            Battle.GetPlayerInformation(taker.PlayerIndex).WeaponCharges[(int)WeaponTypes.MissileLauncher] += Balance.AMMO_AMOUNT_MISSILE;
         }
     }
 }

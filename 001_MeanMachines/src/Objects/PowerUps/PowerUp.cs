@@ -19,7 +19,7 @@ namespace MeanMachines.Objects.PowerUps
         {
             base.OnNewBody();
 
-            Body.CollisionCategories = Category.Cat9;
+            Body.CollisionCategories = MISC;
             Body.CollidesWith = Category.Cat1 | Category.Cat2 | Category.Cat3 | Category.Cat4;
             Body.OnCollision += OnCollision;
 
