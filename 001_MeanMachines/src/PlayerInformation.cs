@@ -27,12 +27,12 @@ namespace MeanMachines
         public int ProjectilesFired { get; set; }
         public int ProjectilesHit { get; set; }
         public float Accuracy { get { return ProjectilesFired == 0 ? 0 : (float)ProjectilesHit / (float)ProjectilesFired; } }
-        int[] partsRemoved = new int[5];
-        public int[] PartsWrecked { get { return partsRemoved; } }
+        int[] partsWrecked = new int[5];
+        public int[] PartsWrecked { get { return partsWrecked; } }
         int[] kills = new int[4];
         public int[] Kills { get { return kills; } }
-        int killed;
-        public int Destroyed { get { return killed; } set { killed = value; } }
+        int destroyed;
+        public int Destroyed { get { return destroyed; } set { destroyed = value; } }
         public int Selfdestructs { get; set; }
         public int Scorched { get; set; }
         public int Deaths
@@ -103,32 +103,30 @@ namespace MeanMachines
 
         public void PreviousSecondary()
         {
-            int wMax = (int)SecondaryWeapon;
-            int data = wMax;
+            int weapon = (int)SecondaryWeapon;
             do
             {
-                data--;
-                if (data < 0)
+                weapon--;
+                if (weapon < 0)
                 {
-                    data = 2;
+                    weapon = 2;
                 }
-            } while (WeaponCharges[data] == 0 && data != 0);
-            SecondaryWeapon = (WeaponTypes)data;
+            } while (WeaponCharges[weapon] == 0 && weapon != 0);
+            SecondaryWeapon = (WeaponTypes)weapon;
         }
 
         public void NextSecondary()
         {
-            int wMax = (int)SecondaryWeapon;
-            int data = wMax;
+            int weapon = (int)SecondaryWeapon;
             do
             {
-                data++;
-                if (data == 3)
+                weapon++;
+                if (weapon == 3)
                 {
-                    data = 0;
+                    weapon = 0;
                 }
-            } while (WeaponCharges[data] == 0 && data != 0);
-            SecondaryWeapon = (WeaponTypes)data;
+            } while (WeaponCharges[weapon] == 0 && weapon != 0);
+            SecondaryWeapon = (WeaponTypes)weapon;
         }
     }
 }

@@ -148,15 +148,15 @@ namespace MeanMachines.Objects
                 if (other is PlayerPart)
                 {
                    
-                    var ownage = (PlayerPart)other;
+                    var playerPart = (PlayerPart)other;
 
                     //Small effect on the hit part
                     other.Body.ApplyTorque(10 * (BoundingBox.Center.X > other.BoundingBox.Center.X ? 1 : -1));
                     other.Body.ApplyLinearImpulse(ConvertUnits.ToSimUnits(HelpFunctions.SpeedVector(10, Angle)) * 10);
 
-                    if (ownage.Index != OwnerIndex.None)
+                    if (playerPart.Index != OwnerIndex.None)
                     {
-                        Input.AddRumbleEvent(new RumbleEvent(ownage.Index.ToPlayerIndex(), 1f, 20, RumbleType.LowFrequency));
+                        Input.AddRumbleEvent(new RumbleEvent(playerPart.Index.ToPlayerIndex(), 1f, 20, RumbleType.LowFrequency));
                     }
                 }
                 if (Damage <= 0 || Scale.X < 0.5f)

@@ -174,35 +174,35 @@ namespace MeanMachines.Objects
 
         void IncreaseCountIndex()
         {
-            int maxAccuracy = -1;
+            int maxValue = -1;
 
             bool isTie = false;
             foreach (ScoreboardPart part in parts) {
                 if (part.CountIndex == 8) {
-                    if (part.Accuracy == maxAccuracy) {
+                    if (part.Accuracy == maxValue) {
                         isTie = true;
                     }
-                    else if (part.Accuracy > maxAccuracy) {
-                        maxAccuracy = part.Accuracy;
+                    else if (part.Accuracy > maxValue) {
+                        maxValue = part.Accuracy;
                         isTie = false;
                     }
                 }
                 else if (part.CountIndex == 9) {
 
-                    if (part.ItemsCollected == maxAccuracy) {
+                    if (part.ItemsCollected == maxValue) {
                         isTie = true;
                     }
-                    else if (part.ItemsCollected > maxAccuracy) {
-                        maxAccuracy = part.ItemsCollected;
+                    else if (part.ItemsCollected > maxValue) {
+                        maxValue = part.ItemsCollected;
                         isTie = false;
                     }
                 }
                 else if (part.CountIndex == 10) {
-                    if (part.DamageDealt == maxAccuracy) {
+                    if (part.DamageDealt == maxValue) {
                         isTie = true;
                     }
-                    else if (part.DamageDealt > maxAccuracy) {
-                        maxAccuracy = part.DamageDealt;
+                    else if (part.DamageDealt > maxValue) {
+                        maxValue = part.DamageDealt;
                         isTie = false;
                     }
                 }
@@ -210,16 +210,16 @@ namespace MeanMachines.Objects
 
             if (!isTie) {
                 foreach (ScoreboardPart part in parts) {
-                    if (maxAccuracy > 0) {
-                        if (part.CountIndex == 8 && part.Accuracy == maxAccuracy) {
+                    if (maxValue > 0) {
+                        if (part.CountIndex == 8 && part.Accuracy == maxValue) {
                             part.GiveAchievement(0);
                             break;
                         }
-                        else if (part.CountIndex == 9 && part.ItemsCollected == maxAccuracy) {
+                        else if (part.CountIndex == 9 && part.ItemsCollected == maxValue) {
                             part.GiveAchievement(1);
                             break;
                         }
-                        else if (part.CountIndex == 10 && part.DamageDealt == maxAccuracy) {
+                        else if (part.CountIndex == 10 && part.DamageDealt == maxValue) {
                             part.GiveAchievement(2);
                             break;
                         }

@@ -650,7 +650,7 @@ namespace MeanMachines.Scenes
 			this.LeftWallX = this.Width / 2 - 600;
 			this.RightWallX = this.Width / 2 + 600;
 
-			var f1 = new Background<Inputs>(this, "Environment/BackgroundWall", Background<Inputs>.BackgroundOptions.TileVertical)
+			var backgroundWall = new Background<Inputs>(this, "Environment/BackgroundWall", Background<Inputs>.BackgroundOptions.TileVertical)
 				{
 					Position = new Vector2(200, 0),
 					Distance = 300
@@ -664,7 +664,7 @@ namespace MeanMachines.Scenes
 			body.CreateFixture(shape);
 			body.CollisionCategories = MeanObject.WALLS;
 
-			var f2 = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
+			var leftWall = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
 				{
 					DepthValue = this.Lava.Overlay.DepthValue + 50
 				};
@@ -674,12 +674,12 @@ namespace MeanMachines.Scenes
 			body.CreateFixture(shape);
 			body.CollisionCategories = MeanObject.WALLS;
 
-			var f3 = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
+			var rightWall = new Background<Inputs>(this, "Environment/Wall", Background<Inputs>.BackgroundOptions.TileVertical)
 			{
 				SpriteEffect = SpriteEffects.FlipHorizontally
 			};
-			f3.Position = new Vector2(this.Width - f3.Sprite.FrameWidth, 0);
-			f3.DepthValue = this.Lava.Overlay.DepthValue + 50;
+			rightWall.Position = new Vector2(this.Width - rightWall.Sprite.FrameWidth, 0);
+			rightWall.DepthValue = this.Lava.Overlay.DepthValue + 50;
 
 			vertices = PolygonTools.CreateRectangle(ConvertUnits.ToSimUnits(this.Width / 2f), ConvertUnits.ToSimUnits(300),
 				ConvertUnits.ToSimUnits(Vector2.Zero), 0);
@@ -695,9 +695,7 @@ namespace MeanMachines.Scenes
 
 			var y = this.Height - 100;
 
-			var ggameEngine = (GameEngine)this.Engine;
-
-			this.playerInfo = new PlayerInformation[ggameEngine.PlayersCount];
+			this.playerInfo = new PlayerInformation[this.GameEngine.PlayersCount];
 
 			var i = 0;
 
@@ -706,14 +704,14 @@ namespace MeanMachines.Scenes
 
 			for (int j = 0; j < this.GameEngine.PlayersCount; j++)
 			{
-				rocketXs.Add(this.Width / 2f - 100 * (ggameEngine.PlayersCount - 1) + j * LEVEL_SUB_PART_HEIGHT);
+				rocketXs.Add(this.Width / 2f - 100 * (this.GameEngine.PlayersCount - 1) + j * LEVEL_SUB_PART_HEIGHT);
 			}
 
 			HelpFunctions.Shuffle(rocketXs);
 
 			for (int playerIndex = 0; playerIndex < 4; playerIndex++)
 			{
-				if (ggameEngine.PlayerIsConnected((PlayerIndex)playerIndex))
+				if (this.GameEngine.PlayerIsConnected((PlayerIndex)playerIndex))
 				{
 					this.playerInfo[i] = new PlayerInformation((PlayerIndex)playerIndex);
 					this.playerInfo[i].Stock = this.GameEngine.Settings.TimeOrStock;
@@ -952,15 +950,15 @@ namespace MeanMachines.Scenes
 			{
 				var time = this.GameEngine.Settings.TimeOrStock - (this.FrameNumber / (60f * this.Engine.FrameRate));
 
-				var miliseconds = (int) ((time - Math.Floor(time)) * 60);
+				var seconds = (int) ((time - Math.Floor(time)) * 60);
 
-				if (time <= 0 && miliseconds <= 0)
+				if (time <= 0 && seconds <= 0)
 				{
 					this.TimeLeft.Destroy();
 				}
 				else
 				{
-					this.TimeLeft.Text = (time < 10 ? "0" : "") + Math.Floor(time) + ":" + (miliseconds < 10 ? "0" : "") + miliseconds;
+					this.TimeLeft.Text = (time < 10 ? "0" : "") + Math.Floor(time) + ":" + (seconds < 10 ? "0" : "") + seconds;
 				}
 			}
 
@@ -997,14 +995,14 @@ namespace MeanMachines.Scenes
 		{
 			this.View.Location -= new Vector2(0, amount);
 
-			var lI = this.ScoringLevel;
+			var previousScoringLevel = this.ScoringLevel;
 
 			if (isPlayer)
 			{
 				this.ScoringLevel = Math.Min(this.ScoringLevel, this.View.Area.Top);
 			}
 
-			return lI - this.ScoringLevel;
+			return previousScoringLevel - this.ScoringLevel;
 		}
 
 		public void RaiseLevel(float amount)

@@ -18,8 +18,7 @@ namespace MeanMachines.Objects.Environment
         {
             foreach (Player.Core player in Scene.GetEntities<Player.Core>())
             {
-                Rectangle r = player.BoundingBox;
-                if (r.Top < BoundingBox.Bottom && !player.IsAscended)
+                if (player.BoundingBox.Top < BoundingBox.Bottom && !player.IsAscended)
                 {
                     // Scoring
                     ((Scenes.Battle)Scene).GetPlayerInformation(player.PlayerIndex).Score +=

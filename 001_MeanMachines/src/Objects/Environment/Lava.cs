@@ -55,8 +55,8 @@ namespace MeanMachines.Objects.Environment
             }
 
             pulse++;
-            float alpha = 0.85f + (float)Math.Sin(pulse / 25f) * 0.15f;
-            Blending = new Color(alpha, alpha, alpha);
+            float brightness = 0.85f + (float)Math.Sin(pulse / 25f) * 0.15f;
+            Blending = new Color(brightness, brightness, brightness);
             Overlay.Blending = Blending;
 
             base.UpdateEnd(gameTime);

@@ -84,8 +84,7 @@ namespace MeanMachines.Objects.Environment
         private bool OnCollision(Fixture fixtureA, Fixture fixtureB, Contact contact)
         {
             PhysicObject<Inputs> other = (PhysicObject<Inputs>)fixtureB.Body.UserData;
-            Rectangle r = BoundingBox;
-            if (other != null && Math.Abs(r.Bottom - other.BoundingBox.Top) < 15)
+            if (other != null && Math.Abs(BoundingBox.Bottom - other.BoundingBox.Top) < 15)
             {
                 Jump();
             }
@@ -113,14 +112,14 @@ namespace MeanMachines.Objects.Environment
             Sprite deadSprite = SpriteLibrary.Get("PowerUps/SheepDead");
             for (int i = 0; i < deadSprite.Frames; i++)
             {
-                MeanObject eye = new MeanObject(Battle, Position);
-                eye.FrameIndex = i;
-                eye.Sprite = deadSprite;
-                eye.Body.IgnoreGravity = false;
-                eye.MakeThrash();
+                MeanObject piece = new MeanObject(Battle, Position);
+                piece.FrameIndex = i;
+                piece.Sprite = deadSprite;
+                piece.Body.IgnoreGravity = false;
+                piece.MakeThrash();
                 float angle = (float)Engine.Random.NextDouble() * MathHelper.TwoPi;
-                eye.Body.ApplyLinearImpulse(ConvertUnits.ToSimUnits(HelpFunctions.SpeedVector(30f, angle)));
-                eye.Body.ApplyTorque(1f - (float)Engine.Random.NextDouble() * 2f);
+                piece.Body.ApplyLinearImpulse(ConvertUnits.ToSimUnits(HelpFunctions.SpeedVector(30f, angle)));
+                piece.Body.ApplyTorque(1f - (float)Engine.Random.NextDouble() * 2f);
             }
 
             Battle.CreateRandomPowerUp(Position, false);

@@ -69,7 +69,7 @@ namespace MeanMachines.Objects.Menu
             closers[2].Angle = 0;
             closers[3].Angle = MathHelper.Pi;
             getReady = new Tile<Inputs>(Scene, new Vector2(Scene.Width / 2, Scene.Height / 2)) { Sprite = SpriteLibrary.Get("Menu/GetReady"), InterfaceItem = true };
-            getReady.Position -= new Vector2(getReady.Sprite.FrameWidth / 2, getReady.Sprite.FrameHeight / 2) * getReady.Scale; ;
+            getReady.Position -= new Vector2(getReady.Sprite.FrameWidth / 2, getReady.Sprite.FrameHeight / 2) * getReady.Scale;
             getReady.DepthValue = -900;
             DepthValue = -550;
             GameEngine engine = (GameEngine)Engine;
@@ -78,7 +78,7 @@ namespace MeanMachines.Objects.Menu
             Sprite = SpriteLibrary.Get("Menu/Body");
             Position = new Vector2(120f, 55f);
             gameBoard = new MenuTile(this, Position + new Vector2(0f, 370f)) { Sprite = SpriteLibrary.Get("Menu/GameBoard"), DepthValue = DepthValue + 15 };
-            robotBoard = new MenuTile(this, Position + new Vector2(0f, 420f)) { Sprite = SpriteLibrary.Get("Menu/RobotBoard"), DepthValue = DepthValue + 12 }; ;
+            robotBoard = new MenuTile(this, Position + new Vector2(0f, 420f)) { Sprite = SpriteLibrary.Get("Menu/RobotBoard"), DepthValue = DepthValue + 12 };
             audioBoard = new MenuTile(this, Position + new Vector2(0f, 470f)) { Sprite = SpriteLibrary.Get("Menu/AudioBoard"), DepthValue = DepthValue + 9 };
             highscoreBoard = new MenuTile(this, Position + new Vector2(0f, 520f)) { Sprite = SpriteLibrary.Get("Menu/HighscoreBoard"), DepthValue = DepthValue + 6 };
             coverBoard = new Tile<Inputs>(Scene, Position + new Vector2(0f, 520f)) { Sprite = SpriteLibrary.Get("Menu/CoverBoard"), DepthValue = DepthValue + 3 };
@@ -592,8 +592,7 @@ namespace MeanMachines.Objects.Menu
                 AudioPlayer.PlaySound("MenuOpen");
             foreach (TextArea<Inputs> e in Scene.GetEntities<TextArea<Inputs>>())
             {
-                Rectangle r = e.Area;
-                if (r.Top > 500) // Elementen med hög y-värdet är inte med i menyn, och sänkes istället. Därför visas de endast vid ett vist y-värde, och resten sätts osynligt.
+                if (e.Area.Top > 500) // Elementen med hög y-värdet är inte med i menyn, och sänkes istället. Därför visas de endast vid ett vist y-värde, och resten sätts osynligt.
                     e.Visible = e.Area.Bottom < MaxDrawY;
             }
             base.Update(gameTime);
@@ -634,10 +633,9 @@ namespace MeanMachines.Objects.Menu
         public override void Draw(GameTime gameTime)
         {
             Tile<Inputs> b = buttons[buttonPointer.X, buttonPointer.Y];
-            Rectangle r = buttons[buttonPointer.X, buttonPointer.Y].BoundingBox;
             float h = markerVariation + 3;
-            if (r.Bottom < MaxDrawY)
-                SpriteBatch.DrawRectangle(b.Position.X - b.Sprite.GetOrigin(SpriteEffects.None).X - h, b.Position.Y - b.Sprite.GetOrigin(SpriteEffects.None).Y - h, b.Sprite.FrameWidth + h * 2, b.Sprite.FrameHeight + h * 2, Color.White, 3, buttons[buttonPointer.X, buttonPointer.Y].Depth - 2e-7f);
+            if (b.BoundingBox.Bottom < MaxDrawY)
+                SpriteBatch.DrawRectangle(b.Position.X - b.Sprite.GetOrigin(SpriteEffects.None).X - h, b.Position.Y - b.Sprite.GetOrigin(SpriteEffects.None).Y - h, b.Sprite.FrameWidth + h * 2, b.Sprite.FrameHeight + h * 2, Color.White, 3, b.Depth - 2e-7f);
             base.Draw(gameTime);
         }
     }

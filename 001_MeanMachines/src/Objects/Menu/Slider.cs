@@ -25,7 +25,7 @@ namespace MeanMachines.Objects.Menu
             set
             {
                 int oldValue = this.value;
-                this.value = (int)MathHelper.Clamp(value, MinValue, MaxValue);
+                this.value = MathHelper.Clamp(value, MinValue, MaxValue);
 
                 if (this.value != oldValue)
                 {

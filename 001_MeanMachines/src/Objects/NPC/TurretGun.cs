@@ -33,16 +33,16 @@ namespace MeanMachines.Objects
             if (IsJointed && Position.Y > Scene.View.Area.Top - 150)
             {
                 //rotation
-                float point = 0;
+                float targetAngle = 0;
                 GameObject<Inputs> nearestEnemy = Scene.Nearest(Position, typeof(Core), x =>
                     HelpFunctions.AngleInInterval(HelpFunctions.Angle(Position, HelpFunctions.ToVector2(x.BoundingBox.Center)), LowerLimit, UpperLimit) &&
                     Vector2.Distance(x.Position, Position) < RANGE);
                 if (nearestEnemy != null)
                 {
-                    point = HelpFunctions.Angle(Position, HelpFunctions.ToVector2(nearestEnemy.BoundingBox.Center));
-                    Angle = HelpFunctions.PointAngleTowardsAngle(Angle, point, .075f);
+                    targetAngle = HelpFunctions.Angle(Position, HelpFunctions.ToVector2(nearestEnemy.BoundingBox.Center));
+                    Angle = HelpFunctions.PointAngleTowardsAngle(Angle, targetAngle, .075f);
                     Body.AngularVelocity = 0;
-                    if (Angle == point)
+                    if (Angle == targetAngle)
                     {
                         if (gunhole.Cooldown <= 0)
                         {

@@ -135,13 +135,13 @@ namespace MeanMachines.Objects.Player
 
 			// Body crystals
 			for (int i = 0; i < 3; i++) {
-                PlayerPart crytsal = new PlayerPart(Battle, Position + GetPartOffset(CoreParts.Body), this);
-				crytsal.FrameIndex = i;
-				crytsal.Sprite = SpriteLibrary.Get("Player/Body" + RobotIndex);
-				crytsal.DepthValue = DepthValue - 9 - i;
-				crytsal.Health = 2;
-				crytsal.AttachBodyWeld (this);
-				parts.Add (crytsal);
+                PlayerPart crystal = new PlayerPart(Battle, Position + GetPartOffset(CoreParts.Body), this);
+				crystal.FrameIndex = i;
+				crystal.Sprite = SpriteLibrary.Get("Player/Body" + RobotIndex);
+				crystal.DepthValue = DepthValue - 9 - i;
+				crystal.Health = 2;
+				crystal.AttachBodyWeld (this);
+				parts.Add (crystal);
 			}
 
             // Head
@@ -206,8 +206,7 @@ namespace MeanMachines.Objects.Player
             
 			if (GameEngine.Settings.GameType == GameTypes.Race)
 			{
-				Rectangle bounds = BoundingBox;
-				float playerDistance = bounds.Top - Scene.View.Area.Top;
+				float playerDistance = BoundingBox.Top - Scene.View.Area.Top;
                 float offset = 100 + Math.Max(0, Scene.View.Area.Bottom - Battle.Lava.Position.Y);
 				float startMoving = START_SINK_DISTANCE;
 				if (GameEngine.IsSingleplayer)
@@ -337,7 +336,7 @@ namespace MeanMachines.Objects.Player
                         {
                             rocketBox.Y += 5;
                         }
-                        Rocket createdRocket = new Rocket(Battle, new Vector2(rocketBox.X, rocketBox.Y) + rocket.GetOrigin(SpriteEffects.None), Index);
+                        new Rocket(Battle, new Vector2(rocketBox.X, rocketBox.Y) + rocket.GetOrigin(SpriteEffects.None), Index);
                     };
                     timer.Start(GameEngine.Settings.RespawnTime * GameEngine.FrameRate);
                 }

@@ -61,8 +61,8 @@ namespace MeanMachines.Objects.Player
             {
                 fadeAway = true;
                 AudioPlayer.PlaySound("RocketPhase", this);
-                var coreTexture = SpriteLibrary.Get("Player/Core");
-                Rectangle coreRect = new Rectangle((int)Position.X - coreTexture.FrameWidth / 2, (int)Position.Y - 45, coreTexture.FrameWidth, coreTexture.FrameHeight);
+                var coreSprite = SpriteLibrary.Get("Player/Core");
+                Rectangle coreRect = new Rectangle((int)Position.X - coreSprite.FrameWidth / 2, (int)Position.Y - 45, coreSprite.FrameWidth, coreSprite.FrameHeight);
                 while(Battle.CollisionRectangle(coreRect,typeof(VerticalGround)) != null)
                 {
                     coreRect.X += 5;
@@ -74,7 +74,7 @@ namespace MeanMachines.Objects.Player
                 }
 
   
-                var core = new Core(Battle, new Vector2(coreRect.X,coreRect.Y) + coreTexture.GetOrigin(Microsoft.Xna.Framework.Graphics.SpriteEffects.None), Index);
+                var core = new Core(Battle, new Vector2(coreRect.X,coreRect.Y) + coreSprite.GetOrigin(Microsoft.Xna.Framework.Graphics.SpriteEffects.None), Index);
                 AudioPlayer.PlaySound("Threat" + (int)(Index == OwnerIndex.None ? Robots.Blanc : GameEngine.GetPlayer(Index.ToPlayerIndex()).RobotIndex), core);
                 Body.CollidesWith = Category.None;
                 FrameIndex = 1;

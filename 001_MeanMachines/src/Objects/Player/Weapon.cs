@@ -182,8 +182,7 @@ namespace MeanMachines.Objects.Player
 
                     if (!charging && GameEngine.GetPlayer(Creator.PlayerIndex).AutoFire)
                     {
-                        Vector2 aiming = Creator.Aim;
-                        if (aiming.Length() > 0.1f && gunhole.Cooldown <= 0)
+                        if (Creator.Aim.Length() > 0.1f && gunhole.Cooldown <= 0)
                         {
                             Fire(WeaponTypes.Normal);
                         }
