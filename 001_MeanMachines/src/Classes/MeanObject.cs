@@ -74,7 +74,7 @@ namespace MeanMachines
 
         #region Constructor
         public MeanObject(Battle scene, Vector2 position)
-            : base((PhysicScene<Inputs>)scene, position)
+            : base(scene, position)
         {
             CollideOnThrashed = true;
             CastShadow = true;
